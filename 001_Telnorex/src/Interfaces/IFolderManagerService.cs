@@ -1,0 +1,10 @@
+namespace Telnorex.Interfaces
+{
+    /// <summary>
+    /// Platform code removes the folder holding downloaded animations.
+    /// </summary>
+    public interface IFolderManagerService
+    {
+        void DeleteAnimationFolder();
+    }
+}

@@ -1,0 +1,24 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Telnorex.Views.Caldabex
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class BonusPageCaldabex : Shared.BonusPageShared
+    {
+		public BonusPageCaldabex ()
+		{
+			InitializeComponent ();
+            
+            // Only messages from "HybridWebViewArea" are acted on; the argument string becomes the
+            // web view's new content.
+            MessagingCenter.Subscribe<string, string>("HybridWebViewArea", "Refresh", (sender, args) =>
+            {
+                // The sender is cast to string, so it must be that name.
+                if ((string)sender != "HybridWebViewArea")
+                    return;
+                CustomWebView.LoadContent(args);
+            });
+		}
+	}
+}

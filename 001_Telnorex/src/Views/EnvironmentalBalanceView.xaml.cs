@@ -1,0 +1,38 @@
+using CarouselView.FormsPlugin.Abstractions;
+using Xamarin.Forms;
+using Telnorex.ViewModels;
+using Xamarin.Forms.Xaml;
+
+namespace Telnorex.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class EnvironmentalBalanceView : ContentView
+    {
+        public EnvironmentalBalanceView()
+        {
+            InitializeComponent();
+
+            BindingContext = new EnvironmentalBalanceViewModel(Navigation);
+            // Matches the state at position 0 before any swipe event fires.
+            this.LeftArrowImage.IsVisible = false;
+            this.RightArrowImage.IsVisible = true;
+
+            CarouselView.PositionSelected += (sender, args) =>
+            {
+                if (args.SelectedPosition == 0)
+                {
+                    this.LeftArrowImage.IsVisible = false;
+                    this.RightArrowImage.IsVisible = true;
+                }
+                // With a single page, both checks match and this later one wins, so only the left
+                // arrow shows. Positions between the ends change neither arrow, leaving whatever
+                // the last end set.
+                if (args.SelectedPosition == CarouselView.ItemsSource.GetCount() - 1)
+                {
+                    this.LeftArrowImage.IsVisible = true;
+                    this.RightArrowImage.IsVisible = false;
+                }
+            };
+        }
+    }
+}

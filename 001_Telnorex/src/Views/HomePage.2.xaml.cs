@@ -1,0 +1,8 @@
+using SlideOverKit;
+
+namespace Telnorex.Views
+{
+    public partial class HomePage : MenuContainerPage
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Telnorex.Views.Shared;
+using Telnorex.CustomControls;
+
+namespace Telnorex.Views.Tablet
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class BonusPageTablet : BonusPageShared
+    {
+        public BonusPageTablet()
+        {
+            // This must run first so CustomWebView exists when the handler fires.
+            InitializeComponent();
+            
+            MessagingCenter.Subscribe<string, string>("HybridWebViewArea", "Refresh", (sender, args) => {
+                // Only messages whose sender string equals "HybridWebViewArea" reload the view;
+                // args carries the content to load.
+                if (sender != "HybridWebViewArea") return;
+                // Refresh the page here.
+                CustomWebView.LoadContent(args);
+            });
+
+        }
+    }
+}
