@@ -44,7 +44,7 @@ namespace Plugin.Settings
         {
             get
             {
-                var home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                var home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
                 return Path.Combine(home, ".telnorex", "settings.json");
             }
         }

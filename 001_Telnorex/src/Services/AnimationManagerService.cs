@@ -65,8 +65,8 @@ namespace Telnorex.Services
             {
                 var animations = new List<string>(animationsPath);
 
-                // An empty list never grows, so this loop does not end when no animation matches.
-                while(animationsPath.Count <= take)
+                // An empty list never grows, so it is left empty when no animation matches.
+                while(animations.Count > 0 && animationsPath.Count <= take)
                     animationsPath.AddRange(animations);
 
             }

@@ -40,11 +40,11 @@ namespace Telnorex.Services
                 databaseManagerService.DeleteCarbonFootprintInstants();
                 databaseManagerService.DeleteBuildingInstants();
                 databaseManagerService.DeleteHousingInstants();
-                await solsatraService.GetInstantsConsommation();
-                await solsatraService.GetInstantsBonus();
-                await solsatraService.GetInstantsCarbonFootprint();
-                await solsatraService.GetInstantsBuilding();
-                await solsatraService.GetInstantsHousing();
+                await solsatraService.GetConsumptionInstants();
+                await solsatraService.GetBonusInstants();
+                await solsatraService.GetCarbonFootprintInstants();
+                await solsatraService.GetBuildingInstants();
+                await solsatraService.GetHousingInstants();
                 // Stamped only after all five fetches finish; if one throws, the old date stays
                 // and the next run retries.
                 Settings.DateTimeDownloadInstantaneous = DateTime.Now;

@@ -27,6 +27,9 @@ namespace Telnorex.Services
         private readonly AdviceBusiness          _adviceBusiness;
         private readonly AdviceCategoryBusiness  _adviceCategoryBusiness;
         private readonly NotificationBusiness    _notificationBusiness;
+        private readonly IntervalBusiness        _intervalBusiness;
+        private readonly ApplianceIntervalBusiness _applianceIntervalBusiness;
+        private readonly ApplianceIntervalDayBusiness _applianceIntervalDayBusiness;
 
         /// <summary>
         /// A failure while building any business object is logged and swallowed, so every field set
@@ -50,6 +53,9 @@ namespace Telnorex.Services
                 _adviceBusiness                      = new AdviceBusiness();
                 _adviceCategoryBusiness              = new AdviceCategoryBusiness();
                 _notificationBusiness                = new NotificationBusiness();
+                _intervalBusiness                    = new IntervalBusiness();
+                _applianceIntervalBusiness           = new ApplianceIntervalBusiness();
+                _applianceIntervalDayBusiness        = new ApplianceIntervalDayBusiness();
             }
             catch (Exception e)
             {
@@ -132,6 +138,17 @@ namespace Telnorex.Services
         public void AddSources(List<SourceEntity> sources) => _sourceBusiness.InsertItems(sources);
 
         public List<SourceEntity> GetSources() => _sourceBusiness.GetItems().ToList();
+
+        public void AddInterval(IntervalEntity interval) => _intervalBusiness.InsertItem(interval);
+
+        /// <summary>
+        /// The aggregation slots stored for one source, matched on the exact source name.
+        /// </summary>
+        public List<IntervalEntity> GetIntervalBySource(string source) => _intervalBusiness.GetItems().Where(i => i.SourceName == source).ToList();
+
+        public void AddApplianceInterval(ApplianceIntervalEntity applianceInterval) => _applianceIntervalBusiness.InsertItem(applianceInterval);
+
+        public void AddApplianceIntervalDay(ApplianceIntervalDayEntity applianceIntervalDay) => _applianceIntervalDayBusiness.InsertItem(applianceIntervalDay);
 
         public void DeleteAdvices() => _adviceBusiness.DeleteAllItems();
 

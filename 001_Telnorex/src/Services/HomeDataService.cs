@@ -426,7 +426,7 @@ namespace Telnorex.Services
             {
                 string lights = string.Empty;
 
-                var lightsEntity = await _solsatraService.GetLights();
+                var lightsEntity = await _solsatraService.GetDeltaLightSchedules();
 
                 // A null entity or a null result list counts as missing data and clears the
                 // refreshed flag.
@@ -557,7 +557,7 @@ namespace Telnorex.Services
             {
                 string shutters = string.Empty;
 
-                var storesEntity = await _solsatraService.GetShutters();
+                var storesEntity = await _solsatraService.GetDeltaShutterSchedules();
 
                 if (storesEntity != null)
                 {

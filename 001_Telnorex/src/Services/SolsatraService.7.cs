@@ -3,17 +3,10 @@ using System.Linq;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
-using Telnorex.Business.Interfaces;
 using Telnorex.Commons;
-using Telnorex.Commons.Enums;
-using Telnorex.Commons.Extends;
 using Telnorex.DataAccess.Databases.Entities;
 using Telnorex.DataAccess.Interfaces;
 using Telnorex.Models.Aggregated;
-using Telnorex.Models.Authentication;
-using Telnorex.Models.Solsatra;
-using Telnorex.Services.Interfaces;
-using Telnorex.Services.Networking;
 
 using Newtonsoft.Json;
 
@@ -27,8 +20,6 @@ namespace Telnorex.Services
 {
     using System.IO;
     using System.Net.Http;
-
-    using Telnorex.Commons.Utilities;
 
     public partial class SolsatraService
     {

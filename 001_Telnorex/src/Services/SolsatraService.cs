@@ -2,7 +2,6 @@ using Telnorex.Business;
 using Telnorex.Commons;
 using Telnorex.DataAccess.Databases.Entities;
 using Telnorex.DataAccess.Interfaces;
-using Telnorex.Helper;
 using Telnorex.Models;
 using Newtonsoft.Json;
 using System;
@@ -17,7 +16,7 @@ namespace Telnorex.Services
 {
     public partial class SolsatraService
     {
-        private const string SolsatraServerUri = "http://203.0.113.10/";
+        private static string SolsatraServerUri => Enviroment.ServerUri;
         private readonly DatabaseManagerService _databaseManagerService;
         private DateTime _now;
         private DateTime _startTime;
@@ -26,7 +25,7 @@ namespace Telnorex.Services
         /// A single static client is shared by every instance, so headers set on it apply to all
         /// callers.
         /// </summary>
-        private static HttpClient _client;
+        private static HttpClient _client = new HttpClient();
         private readonly JsonSerializer _serializer;
         /// <summary>
         /// Shown when there is no light or shutter count to display.
@@ -154,48 +153,6 @@ namespace Telnorex.Services
         #endregion
 
         #region Advices
-
-        public async Task GetAdvices()
-        {
-            var env = Enviroment.Debug;
-            try
-            {
-                var response = await _client.GetAsync(env.Endpoints.Advices);
-                if (!response.IsSuccessStatusCode) return;
-                using (var responseStream = await response.Content.ReadAsStreamAsync())
-                {
-                    using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
-                    {
-                        var serializer = new JsonSerializer();
-                        var newAdvice = serializer.Deserialize<AdviceRootObject>(reader);
-                        if (Constants.IsInternetConnected)
-                        {
-                            foreach (var adviceCategory in response.IsSuccessStatusCode ? newAdvice.data : _databaseManagerService.GetAdviceCategories().Map())
-                            {
-                                foreach (var advice in adviceCategory.Advices)
-                                {
-                                    // The image file name is the ninth '/'-separated segment of
-                                    // ImageName, so "a/b/c/d/e/f/g/h/tip.png" gives "tip.png". A
-                                    // path with fewer segments throws, the outer catch logs it,
-                                    // and nothing from this download is saved.
-                                    var imageBytes = Encoding.UTF8.GetBytes(RestHelper.GetBase64ImageAdvice(advice.ImageName.Split('/')[8], env));
-                                    advice.ImageData = imageBytes;
-                                }
-                            }
-                        }
-                        // Advices are saved only after every image has been fetched. One failed
-                        // image means nothing from this call is stored, and the download time is
-                        // not updated.
-                        _databaseManagerService.AddAdviceCategories(newAdvice.data.Map());
-                        Settings.DateTimeDownloadAdvices = DateTime.Now;
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
-            }
-        }
 
         public List<AdviceCategoryEntity> GetSavedAdvices()
         {
@@ -350,244 +307,6 @@ namespace Telnorex.Services
         #endregion
 
         #region Instantaneous
-
-        /// <summary>
-        /// Get the last instant of a type
-        /// </summary>
-        /// <param name="type">Type of instant to retreive</param>
-        /// <returns></returns>
-        public async Task<InstantRootObject> GetInstantByType(string type)
-        {
-            try
-            {
-                var env = Enviroment.Debug;
-                var url = string.Format($"{env.Endpoints.Instants}{Constants.ApiObjectId}/{type}")
-                    .Replace("{client_id}", Constants.ApiClientId)
-                    .Replace("{object_id}", Constants.ApiObjectId);
-
-                var response = await _client.GetAsync(new Uri(url));
-                // Failures return an empty root object. The instant parsers below index into it
-                // and fall into their own catch, so nothing is stored.
-                if (!response.IsSuccessStatusCode) return new InstantRootObject();
-
-                using (var responseStream = await response.Content.ReadAsStreamAsync())
-                {
-                    using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
-                    {
-                        var serializer = new JsonSerializer();
-                        var instant = serializer.Deserialize<InstantRootObject>(reader);
-                        return instant;
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
-                return new InstantRootObject();
-            }
-        }
-
-        public async Task GetInstantsConsommation()
-        {
-            try
-            {
-                var instant = await GetInstantByType("consommation");
-                // Only the first object of the response is read. An empty array throws and is
-                // logged.
-                var obj = instant.data.objects[0];
-                var apps = obj.appliances.ToList();
-
-                // Cleaning data
-                apps.RemoveAt(0); // remove global 'compteur'
-                // The environment temperature entry is stored under its own name before the
-                // zero-value filter runs, so it is recorded from the raw list.
-                var environmentTempApp = apps.Find(_ => _.status_uid == "EnvironmentTemperature");
-                if (environmentTempApp?.consumption != null)
-                {
-                    _databaseManagerService.AddConsumptionInstant(
-                        new ConsumptionInstantaneousEntity
-                        {
-                            Timestamp = environmentTempApp.at,
-                            Value = environmentTempApp.consumption.value,
-                            Name = "Environnement" + " " + DefaultValue
-                        });
-                }
-
-                // Appliances with no consumption or a zero value are not stored, so they never
-                // appear as rooms.
-                apps.RemoveAll(_ => _.consumption == null || _.consumption.value == 0);
-                foreach (var item in apps)
-                {
-                    // Appliances are matched to rooms through parent_uid against the room uid.
-                    // When nothing matches, DefaultRoomName is stored on its own, without the " ?"
-                    // suffix.
-                    var parent = obj.rooms.Find(_ => item.parent_uid == _.uid);
-                    var consommation = item.consumption == null ? 0 : item.consumption.value;
-                    _databaseManagerService.AddConsumptionInstant(
-                        new ConsumptionInstantaneousEntity
-                        {
-                            Timestamp = item.consumption == null ? _now : item.consumption.at,
-                            Value = consommation,
-                            Name = parent == null ? DefaultRoomName : parent.name + " " + DefaultValue
-                        });
-                }
-            }
-            catch (Exception ex)
-            {
-                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
-            }
-        }
-
-        public async Task GetInstantsBonus()
-        {
-            try
-            {
-                var instant = await GetInstantByType("bonus");
-                var obj = instant.data.objects[0];
-                var apps = obj.appliances.ToList();
-
-                // Cleaning data
-                var environmentTempApp = apps.Find(_ => _.status_uid == "EnvironmentTemperature");
-                if (environmentTempApp?.bonus != null)
-                {
-                    _databaseManagerService.AddBonusInstant(
-                        new BonusInstantaneousEntity
-                        {
-                            Value = environmentTempApp.bonus.value,
-                            Percentage = 0,
-                            Name = "Environnement"
-                        });
-                }
-                // Appliances with no bonus or a zero bonus are skipped. The environment entry
-                // above is stored with a fixed Percentage of 0.
-                apps.RemoveAll(_ => _.bonus == null || _.bonus.value == 0);
-                foreach (var item in apps)
-                {
-                    var parent = obj.rooms.Find(_ => item.parent_uid == _.uid);
-                    _databaseManagerService.AddBonusInstant(
-                        new BonusInstantaneousEntity
-                        {
-                            Value = item.bonus == null ? 0 : item.bonus.value,
-                            Percentage = item.bonus == null ? 0 : item.bonus.percentage,
-                            Name = parent == null ? DefaultRoomName : parent.name + " " + DefaultValue
-                        });
-                }
-            }
-            catch (Exception ex)
-            {
-                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
-            }
-        }
-
-        public async Task GetInstantsCarbonFootprint()
-        {
-            try
-            {
-                var instant = await GetInstantByType("carbon_footprint");
-                var obj = instant.data.objects[0];
-                var apps = obj.appliances.ToList();
-
-                // Cleaning data
-                var environmentTempApp = apps.Find(_ => _.status_uid == "EnvironmentTemperature");
-                if (environmentTempApp?.consumption != null)
-                {
-                    _databaseManagerService.AddCarbonFootprintInstant(
-                        new CarbonFootprintInstantaneousEntity
-                        {
-                            Timestamp = environmentTempApp.at,
-                            Value = environmentTempApp.consumption.value,
-                            Name = "Environnement"
-                        });
-                }
-                // The filter is on consumption, but the stored timestamp and value come from
-                // carbon_footprint.
-                apps.RemoveAll(_ => _.consumption == null || _.consumption.value == 0);
-                foreach (var item in apps)
-                {
-                    var parent = obj.rooms.Find(_ => item.parent_uid == _.uid);
-                    _databaseManagerService.AddCarbonFootprintInstant(
-                        new CarbonFootprintInstantaneousEntity
-                        {
-                            Timestamp = item.carbon_footprint.at,
-                            Value = item.carbon_footprint.value,
-                            Name = parent == null ? DefaultRoomName : parent.name + " " + DefaultValue
-                        });
-                }
-            }
-            catch (Exception ex)
-            {
-                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
-            }
-        }
-
-        public async Task GetInstantsBuilding()
-        {
-            try
-            {
-                var instant = await GetInstantByType("building");
-                var obj = instant.data.objects[0];
-                var apps = obj.appliances.ToList();
-
-                // Cleaning data
-                var environmentTempApp = apps.Find(_ => _.status_uid == "EnvironmentTemperature");
-                if (environmentTempApp != null)
-                {
-                    _databaseManagerService.AddBuildingInstant(
-                        new BuildingInstantaneousEntity
-                        {
-                            Timestamp = environmentTempApp.at,
-                            Value = (float)environmentTempApp.consumption.value,
-                            Name = "Environnement"
-                        });
-                }
-                apps.RemoveAll(_ => _.consumption == null || _.consumption.value == 0);
-                foreach (var item in apps)
-                {
-                    var parent = obj.rooms.Find(_ => item.parent_uid == _.uid);
-                    _databaseManagerService.AddBuildingInstant(
-                        new BuildingInstantaneousEntity
-                        {
-                            Timestamp = item.consumption == null ? DateTime.Now : item.consumption.at,
-                            Value = item.building == null ? 0 : item.building.value,
-                            Name = parent == null ? DefaultRoomName : parent.name + " " + DefaultValue
-                        });
-                }
-            }
-            catch (Exception ex)
-            {
-                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
-            }
-        }
-
-        public async Task GetInstantsHousing()
-        {
-            try
-            {
-                var instant = await GetInstantByType("housing");
-                var obj = instant.data.objects[0];
-                var apps = obj.appliances.ToList();
-
-                // Only appliances carrying a temperature reading are kept for the housing table.
-                apps.RemoveAll(_ => _.temperature == null);
-                foreach (var item in apps)
-                {
-                    // Housing readings are matched to rooms through the sensor uid, not through
-                    // parent_uid as in the other instant types.
-                    var parent = obj.rooms.Find(_ => item.uid == _.sensor_uid);
-                    _databaseManagerService.AddHousingInstant(
-                        new HousingInstantaneousEntity
-                        {
-                            Timestamp = item.consumption == null ? _now : item.consumption.at,
-                            Value = item.temperature == null ? 0 : item.temperature.value,
-                            Name = parent == null ? DefaultRoomName : parent.name + " " + DefaultRoomTemperature
-                        });
-                }
-            }
-            catch (Exception ex)
-            {
-                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
-            }
-        }
 
         public static bool AreInstantaneousDataNotRefresh()
         {
@@ -795,7 +514,7 @@ namespace Telnorex.Services
                                 {
                                     // One source row is added per entry on every refresh. Whether
                                     // repeats are merged depends on the database service.
-                                    _databaseManagerService.AddSource(new SourceEntity { Name = item.source_name });
+                                    _databaseManagerService.AddSources(new List<SourceEntity> { new SourceEntity { Name = item.source_name } });
                                     foreach (var interval in item.stats)
                                     {
                                         // Intervals are keyed by source name. GetIntervalBySource
@@ -822,7 +541,7 @@ namespace Telnorex.Services
                                         // consumption and once as an appliance interval. Both use
                                         // the appliance name of the first value in the list, so
                                         // all readings of one interval share that name.
-                                        _databaseManagerService.AddConsumptionInstant(new ConsumptionInstantaneousEntity { Name = interval.data.values[0].appliance_name, Timestamp = item.at, Value = item.value });
+                                        _databaseManagerService.AddConsumptionInstant(new ConsumptionInstantaneousEntity { SensorId = interval.data.values[0].appliance_name, Date = item.at, Value = item.value.ToString(System.Globalization.CultureInfo.InvariantCulture) });
                                         _databaseManagerService.AddApplianceInterval(new ApplianceIntervalEntity { ApplianceName = interval.data.values[0].appliance_name, IntervalBegin = interval.interval.begin, IntervalEnd = interval.interval.end, Timestamp = item.at, Value = item.value });
                                     }
                                     // The stored daily value is the mean of this interval's
@@ -935,7 +654,7 @@ namespace Telnorex.Services
             // source for the current year, month and week.
             await GetDonutYearAggregated("household_consumption");
             await GetDonutMonthAggregated("household_consumption");
-            await GetDonutWeekAggregated("household_consumption");
+            await GetCurrentWeekDataAsync("household_consumption");
 
             await GetComboYearAggregated("power_lighting");
             await GetComboMonthAggregated("power_lighting");
@@ -1000,146 +719,6 @@ namespace Telnorex.Services
             Settings.DateTimeDownloadAggregated = DateTime.Now;
         }
 
-        /// <summary>
-        /// Get Yearly aggregate for householder
-        /// </summary>
-        /// <param name="source">Source of householder</param>
-        /// <returns></returns>
-        public async Task GetDonutYearAggregated(string source)
-        {
-            try
-            {
-                var env = Enviroment.Debug;
-                var response =
-                    await _client.GetAsync(
-                        $"{env.Endpoints.Aggregations}{source}/yearDonut/{DateTime.Now.Year}");
-                if (!response.IsSuccessStatusCode) return;
-                using (var responseStream = await response.Content.ReadAsStreamAsync())
-                {
-                    using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
-                    {
-                        var serializer = new JsonSerializer();
-                        var result = serializer.Deserialize<GenericObject>(reader);
-                        foreach (var item in result.data.objects)
-                        {
-                            // An empty appliance_type list means no brand. The row is then named
-                            // after the requested source, and its brand fields are stored as null.
-                            var applianceType = item.appliance_type.Count == 0 ? null : item.appliance_type[0];
-                            _databaseManagerService.AddConsumptionYear(
-                                new ConsumptionYearEntity
-                                {
-                                    Value = item.value,
-                                    SourceType = item.source_type,
-                                    ChartType = item.chart_type,
-                                    Name = applianceType == null ? source : SourceDisplayNameToName( applianceType.brand_name),
-                                    Energy = applianceType?.energy,
-                                    Color = applianceType?.color,
-                                    BrandName = applianceType?.brand_name,
-                                    BrandLabel = applianceType?.brand_label,
-                                    Unit = "kwh"
-                                });
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
-            }
-        }
-
-        /// <summary>
-        /// Get Monthly aggregate for householder
-        /// </summary>
-        /// <param name="source">Source of householder</param>
-        /// <returns></returns>
-        public async Task GetDonutMonthAggregated(string source)
-        {
-            try
-            {
-                var env = Enviroment.Debug;
-                // The month key is the year and a two-digit month joined by an underscore. Month
-                // 3, for example, ends in "_03".
-                var response = await _client.GetAsync($"{env.Endpoints.Aggregations}{source}/monthDonut/{DateTime.Now.ToString("yyyy_MM")}");
-                if (!response.IsSuccessStatusCode) return;
-                using (var responseStream = await response.Content.ReadAsStreamAsync())
-                {
-                    using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
-                    {
-                        var serializer = new JsonSerializer();
-                        var result = serializer.Deserialize<GenericObject>(reader);
-                        foreach (var item in result.data.objects)
-                        {
-                            var applianceType = item.appliance_type.Count == 0 ? null : item.appliance_type[0];
-                            _databaseManagerService.AddConsumptionMonth(
-                                new ConsumptionMonthEntity
-                                {
-                                    Value = item.value,
-                                    SourceType = item.source_type,
-                                    ChartType = item.chart_type,
-                                    Name = applianceType == null ? source : SourceDisplayNameToName(applianceType.brand_name),
-                                    Energy = applianceType?.energy,
-                                    Color = applianceType?.color,
-                                    BrandName = applianceType?.brand_name,
-                                    BrandLabel = applianceType?.brand_label,
-                                    Unit = "kwh"
-                                });
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
-            }
-        }
-
-        /// <summary>
-        /// Get weekly aggregate for householder
-        /// </summary>
-        /// <param name="source">Source of householder</param>
-        /// <returns></returns>
-        public async Task GetDonutWeekAggregated(string source)
-        {
-            try
-            {
-                var env = Enviroment.Debug;
-                var response =
-                    await _client.GetAsync(
-                        $"{env.Endpoints.Aggregations}{source}/weekDonut/{DateTime.Now.Year}-w{System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(DateTime.Now, System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.CalendarWeekRule, System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek)}");
-                if (!response.IsSuccessStatusCode) return;
-                using (var responseStream = await response.Content.ReadAsStreamAsync())
-                {
-                    using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
-                    {
-                        var serializer = new JsonSerializer();
-                        var result = serializer.Deserialize<GenericObject>(reader);
-                        foreach (var item in result.data.objects)
-                        {
-                            var applianceType = item.appliance_type.Count == 0 ? null : item.appliance_type[0];
-                            _databaseManagerService.AddConsumptionWeek(
-                                new ConsumptionWeekEntity
-                                {
-                                    Value = item.value,
-                                    SourceType = item.source_type,
-                                    ChartType = item.chart_type,
-                                    Name = applianceType == null ? source : SourceDisplayNameToName(applianceType.brand_name),
-                                    Energy = applianceType?.energy,
-                                    Color = applianceType?.color,
-                                    BrandName = applianceType?.brand_name,
-                                    BrandLabel = applianceType?.brand_label,
-                                    Unit = "kwh"
-                                });
-                        }
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
-            }
-        }
-
         public async Task GetComboYearAggregated(string source)
         {
             try
@@ -1175,7 +754,7 @@ namespace Telnorex.Services
                                     foreach (var data in period.data.series)
                                     {
                                         var applianceType = period.appliance_type.Count == 0 ? null : period.appliance_type[0];
-                                        _databaseManagerService.AddConsumptionYear(
+                                        _databaseManagerService.AddConsumptionYearEntity(
                                             new ConsumptionYearEntity
                                             {
                                                 Value = data.value,
@@ -1229,7 +808,7 @@ namespace Telnorex.Services
                                     foreach (var data in period.data.series)
                                     {
                                         var applianceType = period.appliance_type.Count == 0 ? null : period.appliance_type[0];
-                                        _databaseManagerService.AddConsumptionMonth(
+                                        _databaseManagerService.AddConsumptionMonthEntity(
                                             new ConsumptionMonthEntity
                                             {
                                                 Value = data.value,
@@ -1283,7 +862,7 @@ namespace Telnorex.Services
                                     foreach (var data in period.data.series)
                                     {
                                         var applianceType = period.appliance_type.Count == 0 ? null : period.appliance_type[0];
-                                        _databaseManagerService.AddConsumptionWeek(
+                                        _databaseManagerService.AddConsumptionWeekEntity(
                                             new ConsumptionWeekEntity
                                             {
                                                 Value = data.value,
@@ -1346,7 +925,7 @@ namespace Telnorex.Services
                                     foreach (var data in period.data.series)
                                     {
                                         var applianceType = period.appliance_type.Count == 0 ? null : period.appliance_type[0];
-                                        _databaseManagerService.AddConsumptionYear(
+                                        _databaseManagerService.AddConsumptionYearEntity(
                                             new ConsumptionYearEntity
                                             {
                                                 Value = data.value,
@@ -1405,7 +984,7 @@ namespace Telnorex.Services
                                     foreach (var data in period.data.series)
                                     {
                                         var applianceType = period.appliance_type.Count == 0 ? null : period.appliance_type[0];
-                                        _databaseManagerService.AddConsumptionMonth(
+                                        _databaseManagerService.AddConsumptionMonthEntity(
                                             new ConsumptionMonthEntity
                                             {
                                                 Value = data.value,
@@ -1465,7 +1044,7 @@ namespace Telnorex.Services
                                     foreach (var data in period.data.series)
                                     {
                                         var applianceType = period.appliance_type.Count == 0 ? null : period.appliance_type[0];
-                                        _databaseManagerService.AddConsumptionWeek(
+                                        _databaseManagerService.AddConsumptionWeekEntity(
                                             new ConsumptionWeekEntity
                                             {
                                                 Value = data.value,

@@ -80,7 +80,7 @@ namespace Telnorex.ViewModels
 			}
 		}
 
-		private void Initialize()
+		public void Initialize()
 		{
 			if (IsChartDonut())
 			{
@@ -109,10 +109,9 @@ namespace Telnorex.ViewModels
 					return a;
 				}).ToList();
 
-				// Cached aggregates are only drawn if the last download is at most two days old.
-				// Older data waits for the background download or, when none is running, goes
-				// straight back through Initialize.
-				if (Settings.DateTimeDownloadAggregated >= DateTime.Now.AddDays(-2))
+				// Cached aggregates are drawn if the last download is at most two days old. Older
+				// data waits for a running download; with none running, it is drawn as it is.
+				if (Settings.DateTimeDownloadAggregated >= DateTime.Now.AddDays(-2) || !Constants.IsServiceAggregatedRunning)
 				{
 					if (IsGraphEuro)
 					{
@@ -136,7 +135,7 @@ namespace Telnorex.ViewModels
 				_comboMonth = _solsatraService.GetSavedComboMonthAggregate(_sourceType);
 				_comboWeek = _solsatraService.GetSavedComboWeekAggregate(_sourceType);
 
-				if (Settings.DateTimeDownloadAggregated >= DateTime.Now.AddDays(-2))
+				if (Settings.DateTimeDownloadAggregated >= DateTime.Now.AddDays(-2) || !Constants.IsServiceAggregatedRunning)
 				{
 					if (IsGraphEuro)
 					{

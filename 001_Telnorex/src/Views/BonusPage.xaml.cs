@@ -1,10 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Telnorex.ViewModels;
-using Telnorex.DataAccess.Entities;
 using Telnorex.Views.Tablet;
 using Plugin.Settings.Abstractions;
-using Telnorex.Util;
 using Plugin.Settings;
 using Telnorex.Views.Caldabex;
 using Telnorex.Views.Shared;

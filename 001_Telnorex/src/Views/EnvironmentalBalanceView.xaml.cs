@@ -16,6 +16,9 @@ namespace Telnorex.Views
             // Matches the state at position 0 before any swipe event fires.
             this.LeftArrowImage.IsVisible = false;
             this.RightArrowImage.IsVisible = true;
+            // The arrows move to the previous and the next page.
+            LeftArrowImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => CarouselView.Position = System.Math.Max(0, CarouselView.Position - 1)) });
+            RightArrowImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => CarouselView.Position = System.Math.Min(CarouselView.ItemsSource.GetCount() - 1, CarouselView.Position + 1)) });
 
             CarouselView.PositionSelected += (sender, args) =>
             {

@@ -3,7 +3,6 @@ using System.Globalization;
 using Telnorex.Commons;
 using Telnorex.CustomControls;
 using Telnorex.DataAccess.Interfaces;
-using Telnorex.Resources;
 using Telnorex.ViewModels;
 using Plugin.MediaManager;
 using Rg.Plugins.Popup.Services;

@@ -34,11 +34,16 @@ namespace Telnorex.Droid.Services
             SendRegistrationToServer(refreshedToken);
         }
 
-        async void SendRegistrationToServer(string token)
+        /// <summary>
+        /// Also called after each login (NotificationService), once the tokens are there.
+        /// </summary>
+        internal static async void SendRegistrationToServer(string token)
         {
 
             if (_client is null) {
                 _client = new HttpClient();
+                // A client accepts these only before its first request.
+                _client.Timeout = new TimeSpan(0,0,30);
                 SetRequestHeaders();
             } else {
                 // Clearing first stops repeated registrations from piling up duplicate header
@@ -47,7 +52,7 @@ namespace Telnorex.Droid.Services
                 SetRequestHeaders();
             }
 
-            string url = "https://backoffice.example/api/v1/admin/fcm";
+            string url = $"{Enviroment.ServerUri}api/v1/admin/fcm";
             var uri = new Uri(url);
 
             var tokenSaved = token;
@@ -57,8 +62,6 @@ namespace Telnorex.Droid.Services
             var jsonData = "{\"token_fcm\":\"" + token + "\"}";
 
             var content = new StringContent(jsonData, Encoding.UTF8, "application/json");
-            _client.Timeout = new TimeSpan(0,0,30);
-            _client.BaseAddress = uri;
 
             var headers = _client.DefaultRequestHeaders;
             var response = new HttpResponseMessage();

@@ -1,12 +1,7 @@
 using Telnorex.Services;
-using Telnorex.ViewModels.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Telnorex.ViewModels.Enfant;
-using Telnorex.Views.Enfant;
-using Telnorex.Core.Helpers;
 using Telnorex.Views.Shared;
-using Telnorex.Core.Enums;
 
 namespace Telnorex.Views.Caldabex
 {

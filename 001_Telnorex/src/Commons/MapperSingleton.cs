@@ -1,0 +1,55 @@
+namespace Telnorex.Commons
+{
+    using System;
+    using System.Collections.Generic;
+    using Telnorex.DataAccess.Databases.Entities;
+    using Telnorex.ViewModels.EntitiesVMWrappers;
+
+    /// <summary>
+    /// One shared mapper between the stored entities and the models or wrappers the screens use.
+    /// Only the pairs below are known.
+    /// </summary>
+    public class MapperSingleton
+    {
+        public static MapperSingleton Instance { get; } = new MapperSingleton();
+
+        private MapperSingleton()
+        {
+        }
+
+        public TDest Map<TSource, TDest>(TSource source)
+        {
+            switch (source)
+            {
+                case null:
+                    return default(TDest);
+                case List<AdviceCategoryEntity> adviceCategories:
+                    return (TDest)(object)adviceCategories.Map();
+                case NotificationEntity notification:
+                    // IsDisabled is set last: its setter saves the wrapper, so every other member
+                    // must already hold the stored value.
+                    return (TDest)(object)new DisabledNotificationVMWrapper
+                    {
+                        Id = notification.Id,
+                        Text = notification.Message,
+                        Timestamp = notification.Timestamp,
+                        IsRead = notification.IsRead,
+                        IdAdvice = notification.IdAdvice,
+                        IsDisabled = notification.IsIgnored
+                    };
+                case DisabledNotificationVMWrapper wrapper:
+                    return (TDest)(object)new NotificationEntity
+                    {
+                        Id = wrapper.Id,
+                        Message = wrapper.Text,
+                        IsIgnored = wrapper.IsDisabled,
+                        Timestamp = wrapper.Timestamp,
+                        IsRead = wrapper.IsRead,
+                        IdAdvice = wrapper.IdAdvice
+                    };
+                default:
+                    throw new NotSupportedException($"No map from {typeof(TSource).Name} to {typeof(TDest).Name}");
+            }
+        }
+    }
+}

@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using SQLite.Net;
+using SQLite.Net.Platform.XamarinAndroid;
+using Telnorex.Commons;
+using Telnorex.Commons.Helpers;
+using Telnorex.DataAccess.Databases;
+using Telnorex.DataAccess.Databases.Entities;
+using Telnorex.DataAccess.Interfaces;
+using Telnorex.Models;
+using Telnorex.Services;
+using Telnorex.ViewModels.EntitiesVMWrappers;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+// The tests share DependencyService registrations and one SQLite file, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Telnorex.Tests
+{
+    /// <summary>
+    /// The service layer the jobs rest on: DatabaseManagerService over the business classes, the
+    /// mapper and the date helper.
+    /// TODO: go through TestHost once it exists.
+    /// </summary>
+    public class ServiceLayerTests
+    {
+        static ServiceLayerTests()
+        {
+            try
+            {
+                _ = Device.PlatformServices;
+            }
+            catch (InvalidOperationException)
+            {
+                Device.PlatformServices = DispatchProxy.Create<IPlatformServices, DataAccessTests.AssembliesOnly>();
+            }
+            if (DependencyService.Get<ISqLite>() == null)
+            {
+                DependencyService.RegisterSingleton<ISqLite>(new TestSqLite());
+                DependencyService.RegisterSingleton<ILogService>(new TestLog());
+            }
+        }
+
+        [Fact]
+        public void IntervalsAreReadBackBySource()
+        {
+            var service = new DatabaseManagerService();
+            new DatabaseAccess<IntervalEntity>().DeleteAllItems();
+            service.AddInterval(new IntervalEntity { Name = "jour", Hours = -24, SourceName = "power_lighting" });
+            service.AddInterval(new IntervalEntity { Name = "semaine", Hours = -168, SourceName = "power_lighting" });
+            service.AddInterval(new IntervalEntity { Name = "jour", Hours = -24, SourceName = "power_heating" });
+
+            var intervals = service.GetIntervalBySource("power_lighting");
+
+            Assert.Equal(new[] { "jour", "semaine" }, intervals.Select(i => i.Name).OrderBy(n => n));
+            Assert.All(intervals, i => Assert.Equal("power_lighting", i.SourceName));
+            Assert.Empty(service.GetIntervalBySource("power_common"));
+        }
+
+        [Fact]
+        public void MutedNotificationMapsToWrapperAndUnmutingSavesItBack()
+        {
+            var service = new DatabaseManagerService();
+            new DatabaseAccess<NotificationEntity>().DeleteAllItems();
+            service.AddNotification(new NotificationEntity { Message = "Fermez les volets", IsIgnored = true, IsRead = true, IdAdvice = 5 });
+            var stored = service.GetNotifications().Single();
+
+            var wrapper = MapperSingleton.Instance.Map<NotificationEntity, DisabledNotificationVMWrapper>(stored);
+            Assert.Equal("Fermez les volets", wrapper.Text);
+            Assert.True(wrapper.IsDisabled);
+            Assert.Equal(stored.Id, wrapper.Id);
+
+            // The setter maps the wrapper back and saves it over the same row.
+            wrapper.IsDisabled = false;
+
+            var saved = service.GetNotifications().Single();
+            Assert.False(saved.IsIgnored);
+            Assert.Equal("Fermez les volets", saved.Message);
+            Assert.Equal(5, saved.IdAdvice);
+            Assert.True(saved.IsRead);
+        }
+
+        [Fact]
+        public void StoredAdviceCategoriesMapToModels()
+        {
+            var entities = new List<AdviceCategoryEntity>
+            {
+                new AdviceCategoryEntity
+                {
+                    Id = 1, CategoryName = "1 Chauffage",
+                    Advices = new List<AdviceEntity> { new AdviceEntity { Id = 11, Title = "Baisser d'un degré", Type = "video", Url = "media/chauffage.mp4" } }
+                }
+            };
+
+            var categories = MapperSingleton.Instance.Map<List<AdviceCategoryEntity>, List<AdviceCategory>>(entities);
+
+            var advice = Assert.Single(Assert.Single(categories).Advices);
+            Assert.Equal("1 Chauffage", categories[0].CategoryName);
+            Assert.Equal((11, "Baisser d'un degré", "video", "media/chauffage.mp4"), (advice.Id, advice.Title, advice.Type, advice.Url));
+        }
+
+        [Theory]
+        [InlineData("2024-05-13 14:30", "2024-05-13")] // a Monday stays on its own day, at midnight
+        [InlineData("2024-05-19 08:00", "2024-05-13")] // a Sunday goes back to the Monday before
+        public void StartOfWeekIsTheMondayBeforeAtMidnight(string date, string monday)
+        {
+            Assert.Equal(DateTime.Parse(monday), DateTime.Parse(date).StartOfWeek(DayOfWeek.Monday));
+        }
+
+        private class TestSqLite : ISqLite
+        {
+            private readonly string _path = Path.Combine(Path.GetTempPath(), "telnorex-service-tests-" + Guid.NewGuid().ToString("N") + ".db3");
+
+            public SQLiteConnection GetConnection() => new SQLiteConnection(new SQLitePlatformAndroid(), _path);
+        }
+
+        private class TestLog : ILogService
+        {
+            public void WriteLog(string log)
+            {
+            }
+        }
+    }
+}
