@@ -356,6 +356,9 @@ namespace Telnorex.Server
                 const string prefix = "/api/aggregations";
                 if (HttpMethods.IsGet(request.Method) && path.StartsWith(prefix, StringComparison.Ordinal))
                     return Aggregations(request, path.Substring(prefix.Length));
+                // Instants with an empty object id ("api/instants//all").
+                if (HttpMethods.IsGet(request.Method) && path.StartsWith("/api/instants/", StringComparison.Ordinal) && !path.EndsWith("/", StringComparison.Ordinal))
+                    return IsAuthorized(request) ? Json(BuildingApi.Instants(Data.Current, Data.Readings, path.Substring(path.LastIndexOf('/') + 1))) : Refused(request);
                 return NotFound(request);
             });
         }
