@@ -1,49 +1,31 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using SQLite.Net;
-using SQLite.Net.Platform.XamarinAndroid;
 using Telnorex.Commons;
 using Telnorex.Commons.Helpers;
 using Telnorex.DataAccess.Databases;
 using Telnorex.DataAccess.Databases.Entities;
-using Telnorex.DataAccess.Interfaces;
 using Telnorex.Models;
 using Telnorex.Services;
 using Telnorex.ViewModels.EntitiesVMWrappers;
-using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 using Xunit;
-
-// The tests share DependencyService registrations and one SQLite file, so they run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Telnorex.Tests
 {
     /// <summary>
     /// The service layer the jobs rest on: DatabaseManagerService over the business classes, the
-    /// mapper and the date helper.
-    /// TODO: go through TestHost once it exists.
+    /// mapper and the date helper, in the app started on the device.
     /// </summary>
-    public class ServiceLayerTests
+    public class ServiceLayerTests : IClassFixture<ServiceLayerTests.LaunchedApp>
     {
-        static ServiceLayerTests()
+        /// <summary>
+        /// Started once for the class: the start registers the SQLite connection and the log.
+        /// </summary>
+        public sealed class LaunchedApp : IDisposable
         {
-            try
-            {
-                _ = Device.PlatformServices;
-            }
-            catch (InvalidOperationException)
-            {
-                Device.PlatformServices = DispatchProxy.Create<IPlatformServices, DataAccessTests.AssembliesOnly>();
-            }
-            if (DependencyService.Get<ISqLite>() == null)
-            {
-                DependencyService.RegisterSingleton<ISqLite>(new TestSqLite());
-                DependencyService.RegisterSingleton<ILogService>(new TestLog());
-            }
+            private readonly TestHost _host = new TestHost().Launch();
+
+            public void Dispose() => _host.Dispose();
         }
 
         [Fact]
@@ -74,6 +56,8 @@ namespace Telnorex.Tests
             Assert.Equal("Fermez les volets", wrapper.Text);
             Assert.True(wrapper.IsDisabled);
             Assert.Equal(stored.Id, wrapper.Id);
+            // Filling the wrapper already saves it: the row must keep its link to the advice.
+            Assert.Equal(5, service.GetNotifications().Single().IdAdvice);
 
             // The setter maps the wrapper back and saves it over the same row.
             wrapper.IsDisabled = false;
@@ -110,20 +94,6 @@ namespace Telnorex.Tests
         public void StartOfWeekIsTheMondayBeforeAtMidnight(string date, string monday)
         {
             Assert.Equal(DateTime.Parse(monday), DateTime.Parse(date).StartOfWeek(DayOfWeek.Monday));
-        }
-
-        private class TestSqLite : ISqLite
-        {
-            private readonly string _path = Path.Combine(Path.GetTempPath(), "telnorex-service-tests-" + Guid.NewGuid().ToString("N") + ".db3");
-
-            public SQLiteConnection GetConnection() => new SQLiteConnection(new SQLitePlatformAndroid(), _path);
-        }
-
-        private class TestLog : ILogService
-        {
-            public void WriteLog(string log)
-            {
-            }
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Telnorex.Commons
         /// </summary>
         public const string MainRoom = "livingroom";
 
-        public const string CommonRoom = "commonroom";
+        public const string CommonRoom = "common";
 
         public const string DefaultCity = "Strasbourg";
 

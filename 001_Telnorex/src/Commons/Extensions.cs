@@ -39,7 +39,7 @@ namespace Telnorex.Commons
         }
 
         /// <summary>
-        /// Stored advice categories to the models the screens and the advice download use.
+        /// Stored advice categories to the models the screens use.
         /// </summary>
         public static List<AdviceCategory> Map(this List<AdviceCategoryEntity> categories)
         {
@@ -47,27 +47,6 @@ namespace Telnorex.Commons
             {
                 CategoryName = category.CategoryName,
                 Advices = category.Advices.Select(advice => new Advice
-                {
-                    Id = advice.Id,
-                    Title = advice.Title,
-                    Description = advice.Description,
-                    ThumbnailUrl = advice.ThumbnailUrl,
-                    Url = advice.Url,
-                    Type = advice.Type,
-                    Duration = advice.Duration
-                }).ToList()
-            }).ToList();
-        }
-
-        /// <summary>
-        /// Downloaded advice categories to the entities that are stored.
-        /// </summary>
-        public static List<AdviceCategoryEntity> Map(this List<AdviceCategory> categories)
-        {
-            return categories.Select(category => new AdviceCategoryEntity
-            {
-                CategoryName = category.CategoryName,
-                Advices = category.Advices.Select(advice => new AdviceEntity
                 {
                     Id = advice.Id,
                     Title = advice.Title,

@@ -18,12 +18,6 @@ namespace Telnorex.Models
         /// </summary>
         public string Type { get; set; }
         public string Duration { get; set; }
-
-        /// <summary>
-        /// Server path of the advice image; its ninth '/'-separated segment is the file name.
-        /// </summary>
-        public string ImageName { get; set; }
-        public byte[] ImageData { get; set; }
     }
 
     public class AdviceCategory
@@ -36,12 +30,10 @@ namespace Telnorex.Models
     }
 
     /// <summary>
-    /// Advice answer of the server. The two generations of the client read the categories under
-    /// two names, so both are held.
+    /// Advice answer of the server.
     /// </summary>
     public class AdviceRootObject
     {
-        public List<AdviceCategory> data { get; set; }
         public List<AdviceCategory> AdviceCategories { get; set; }
     }
 }

@@ -1,6 +1,5 @@
 namespace Telnorex.Models
 {
-    using System;
     using System.Collections.Generic;
 
     /// <summary>
@@ -44,39 +43,19 @@ namespace Telnorex.Models
 
     public class Appliance
     {
-        public string uid { get; set; }
-        public string parent_uid { get; set; }
-
         /// <summary>
         /// "LIG" for a light, "SHU" for a shutter.
         /// </summary>
         public string appliance_type_uid { get; set; }
         public string state { get; set; }
-        public string status_uid { get; set; }
-        public DateTime at { get; set; }
-        public Measure consumption { get; set; }
-        public Measure bonus { get; set; }
-        public Measure carbon_footprint { get; set; }
-        public Measure building { get; set; }
-        public Measure temperature { get; set; }
-
-        public class Measure
-        {
-            public double value { get; set; }
-            public double percentage { get; set; }
-            public DateTime at { get; set; }
-        }
     }
 
     /// <summary>
-    /// A room, both as the server sends it (uid, name, sensor_uid, appliances) and as the states
-    /// page shows it (RoomName, Temperature).
+    /// A room, both as the server sends it (with its appliances) and as the states page shows it
+    /// (RoomName, Temperature).
     /// </summary>
     public class Room
     {
-        public string uid { get; set; }
-        public string name { get; set; }
-        public string sensor_uid { get; set; }
         public List<Appliance> appliances { get; set; }
         public string RoomName { get; set; }
         public string Temperature { get; set; }

@@ -38,10 +38,17 @@ namespace Telnorex.Models
 
     public class FeedbackRootObject
     {
+        public List<Feedback> Feedbacks { get; set; }
     }
 
+    /// <summary>
+    /// A remark the resident sends from "Vos remarques".
+    /// </summary>
     public class Feedback
     {
+        public string Message { get; set; }
+
+        public DateTime Date { get; set; }
     }
 
     /// <summary>

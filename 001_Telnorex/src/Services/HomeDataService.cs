@@ -59,7 +59,9 @@ namespace Telnorex.Services
                 // main room temperature paths clear it. The economy, bonus, CO2 and weather
                 // fallbacks leave it true.
                 _isAllDataRefreshed = true;
-                var homeData = new HomeEntity();
+                // One row, always under the same id, so it replaces the stored one and reads
+                // back as saved (GetSavedHomeData treats id 0 as no row).
+                var homeData = new HomeEntity { Id = 1 };
 
                 homeData.LightText = await GetLightsAsync();
                 homeData.StoreText = await GetShuttersAsync();

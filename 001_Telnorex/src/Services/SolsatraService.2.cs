@@ -137,7 +137,8 @@ namespace Telnorex.Services
 	    {
 	        try
 	        {
-                var home = _databaseManagerService.GetHomeEntity();
+                // With no row yet, an empty entity (id 0) gets the placeholders below.
+                var home = _databaseManagerService.GetHomeEntity() ?? new HomeEntity();
 
                 // When the check passes, every displayed text is overwritten, including fields
                 // that were already filled, so a partly saved home shows placeholders throughout

@@ -50,7 +50,7 @@ namespace Telnorex.ViewModels
 		private async void DoRefreshCommand(object param)
 		{
 			IsBusy = true;
-			await _solsatraService.UpdateAllDBAsync();
+			await _solsatraService.GetConsumptionData();
 			IsBusy = false;
 			Initialize();
 		}

@@ -39,8 +39,12 @@ namespace Telnorex.ViewModels
 
         public void OnAppearing()
         {
+            // A new token source is made on every start, before the loop runs, so StopDataLoop
+            // always has one to cancel, and each loop keeps the token it started with.
+            _cancellationTokenSource = new CancellationTokenSource();
+            var cancellationToken = _cancellationTokenSource.Token;
             Task.Run(() => {
-                 GetDataInLoop(Constants.MillisecondsDelayToRefreshState);
+                 GetDataInLoop(Constants.MillisecondsDelayToRefreshState, cancellationToken);
              });
         }
 
@@ -49,11 +53,8 @@ namespace Telnorex.ViewModels
         /// between rounds. The check runs after the delay, so a stop request is seen at the end of
         /// the current wait, not at once.
         /// </summary>
-        private async void GetDataInLoop(int millisecondsDelay)
+        private async void GetDataInLoop(int millisecondsDelay, CancellationToken cancellationToken)
         {
-            // A new token source is made on every start, so a later StopDataLoop cancels only the
-            // newest loop.
-            _cancellationTokenSource = new CancellationTokenSource();
             do
             {
               // Not awaited: the timestamp below is set when the fetch starts, not when its
@@ -61,11 +62,11 @@ namespace Telnorex.ViewModels
               GetSolsatraData();
               RefreshDateTime = $"Dernière mise à jour {DateTime.Now.ToString("G")}";
               await Task.Delay(millisecondsDelay);
-            } while (!_cancellationTokenSource.IsCancellationRequested);
+            } while (!cancellationToken.IsCancellationRequested);
         }
 
         /// <summary>
-        /// Throws a NullReferenceException if called before OnAppearing has started a loop.
+        /// Stops the loop started by the last OnAppearing.
         /// </summary>
         public void StopDataLoop()
         {

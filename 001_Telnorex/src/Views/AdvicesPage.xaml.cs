@@ -86,8 +86,9 @@ namespace Telnorex.Views
             var log = string.Concat(result.Select(c => c.CategoryName + " : " + c.Advices.Count + "\r\n"));
             DependencyService.Get<ILogService>().WriteLog(log);
 
-            // Tiles are appended to AdviceStack, never replaced, so each call adds another title
-            // and tile row per category.
+            // The stack is emptied first, so a rebuild after a refresh replaces the tiles instead
+            // of adding another title and tile row per category.
+            AdviceStack.Children.Clear();
             foreach (var category in result)
             {                
                 AdviceStack.Children.Add(BuildTitle(category.CategoryName));

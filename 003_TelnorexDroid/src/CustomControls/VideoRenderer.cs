@@ -12,7 +12,6 @@ using Android.Graphics.Drawables;
 using Android.Media;
 using Android.OS;
 using Android.Runtime;
-using Android.Support.V4.Content;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
@@ -21,6 +20,8 @@ using Telnorex.DataAccess.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
+
+[assembly: ExportRenderer(typeof(VideoCustom), typeof(Telnorex.Droid.CustomControls.VideoRenderer))]
 
 namespace Telnorex.Droid.CustomControls
 {

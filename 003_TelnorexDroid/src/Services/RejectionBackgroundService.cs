@@ -4,6 +4,7 @@ using Android.Content;
 using Telnorex.Commons;
 using Telnorex.Interfaces;
 using Xamarin.Forms;
+using Application = Android.App.Application;
 
 namespace Telnorex.Droid.Services
 {

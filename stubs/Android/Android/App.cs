@@ -122,7 +122,7 @@ namespace Android.App
     }
 
     /// <summary>
-    /// Starts the app as Android would: sets the device (model, screen, notch), lets Firebase
+    /// Starts the app as Android would: makes the app's folder, sets the device (model, screen, notch), lets Firebase
     /// issue its token, creates the launcher activity on the main looper and calls OnCreate,
     /// OnStart and OnResume.
     /// </summary>
@@ -136,6 +136,9 @@ namespace Android.App
                 t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             if (type == null)
                 throw new InvalidOperationException("No activity with MainLauncher = true in " + app.GetName().Name);
+
+            // The app's own folder exists from install on, as on Android.
+            System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
 
             Build.Model = model;
             var metrics = Resources.System.DisplayMetrics;

@@ -52,6 +52,9 @@ namespace AndroidDevice
 
     public static class Screen
     {
+        private static readonly System.Reflection.FieldInfo NamesOfScope =
+            typeof(NameScope).GetField("_values", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
         /// <summary>
         /// The page shown inside a navigation, tabbed or master-detail page.
         /// </summary>
@@ -131,12 +134,10 @@ namespace AndroidDevice
         {
             for (Element scopeHolder = element; scopeHolder != null; scopeHolder = scopeHolder.Parent)
             {
-                if (NameScope.GetNameScope(scopeHolder) is NameScope scope)
-                {
-                    var name = scope.NameOf(element);
-                    if (name != null)
-                        return name;
-                }
+                if (NameScope.GetNameScope(scopeHolder) is NameScope scope &&
+                    NamesOfScope.GetValue(scope) is Dictionary<object, string> names &&
+                    names.TryGetValue(element, out var name))
+                    return name;
             }
             return null;
         }

@@ -1,0 +1,15 @@
+using Telnorex.Views.Shared;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Telnorex.Views.Caldabex
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class FeedbacksPageCaldabex : FeedbacksPageShared
+    {
+        public FeedbacksPageCaldabex()
+        {
+            InitializeComponent();
+        }
+    }
+}

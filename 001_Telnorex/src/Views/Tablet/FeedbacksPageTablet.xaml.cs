@@ -1,0 +1,15 @@
+using Telnorex.Views.Shared;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Telnorex.Views.Tablet
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class FeedbacksPageTablet : FeedbacksPageShared
+    {
+        public FeedbacksPageTablet()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using Android.App;
+using Android.Content.PM;
+using Android.OS;
+using Plugin.FirebasePushNotification;
+using Telnorex.DataAccess.Databases;
+using Telnorex.DataAccess.Interfaces;
+using Telnorex.Droid.Services;
+using Telnorex.Interfaces;
+using Telnorex.Services;
+using Xamarin.Forms;
+
+namespace Telnorex.Droid
+{
+    /// <summary>
+    /// The launcher activity: sets up Forms, tells the app about the device and registers the
+    /// platform services before the app is created, since App reads them in its constructor.
+    /// </summary>
+    [Activity(Label = "Telnorex", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+    public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+
+            // Sizes in density-independent units, as the pages measure themselves.
+            var metrics = Resources.DisplayMetrics;
+            App.DisplayScreenWidth = metrics.WidthPixels / metrics.Density;
+            App.DisplayScreenHeight = metrics.HeightPixels / metrics.Density;
+            App.DisplayScaleFactor = metrics.Density;
+            // The in-home Caldabex panel reports a model name containing "Caldabex".
+            App.IsCaldabex = Build.Model.Contains("Caldabex");
+            App.DeviceAsNotch = Window.DecorView.RootWindowInsets?.DisplayCutout != null;
+
+            DependencyService.Register<ISqLite, SqLiteConn>();
+            DependencyService.Register<ILogService, LogService>();
+            DependencyService.Register<IBackgroundService, RejectionBackgroundService>();
+            DependencyService.Register<IBackgroundTimerService, BackgroundTimerService>();
+            DependencyService.Register<INotificationService, NotificationService>();
+            DependencyService.Register<IFirebaseService, FirebaseService>();
+            DependencyService.Register<IDownloader, Downloader>();
+            DependencyService.Register<IFolderManagerService, FolderManagerService>();
+
+            CrossFirebasePushNotification.Current.OnNotificationReceived += (sender, e) =>
+                DependencyService.Get<INotificationService>().CreateNotification(e);
+
+            LoadApplication(new App());
+        }
+    }
+}
