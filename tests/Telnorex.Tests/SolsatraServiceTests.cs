@@ -59,6 +59,7 @@ namespace Telnorex.Tests
             Assert.True(await new SolsatraService().Login());
             Settings.IsFirstDownloadAfterConnection = true;
             Settings.IsAllDataDownloaded = false;
+            Settings.DateTimeDownloadAggregated = DateTime.MinValue;
             var start = DateTime.Now;
             var refresh = LocalBuilding.Next<HomeEntity>("Home", "Refresh");
             var instantsLoaded = LocalBuilding.Next<bool>("Instantaneous", "FinishLoading", loaded => loaded);
@@ -321,7 +322,8 @@ namespace Telnorex.Tests
             protected override object Invoke(MethodInfo targetMethod, object[] args)
             {
                 if (targetMethod.Name == nameof(IPlatformServices.GetAssemblies)) return AppDomain.CurrentDomain.GetAssemblies();
-                throw new NotSupportedException(targetMethod.Name);
+                if (targetMethod.Name == nameof(IPlatformServices.BeginInvokeOnMainThread)) ((Action)args[0])();
+                return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
             }
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Android.App;
 using Android.Content;
 using Android.OS;
 using AndroidDevice;
@@ -91,7 +90,7 @@ namespace Telnorex.Tests
         public void Dispose()
         {
             foreach (var service in Context.GetRunningServices())
-                Application.Context.StopService(new Intent(Application.Context, service.GetType()));
+                Android.App.Application.Context.StopService(new Intent(Android.App.Application.Context, service.GetType()));
             AndroidDevice.Device.Settle();
             Environment.SetEnvironmentVariable("HOME", _oldHome);
             Environment.SetEnvironmentVariable("TELNOREX_SERVER", _oldServer);

@@ -11,11 +11,12 @@ namespace Telnorex.CustomControls
     public class VideoCustom : View
     {
         public static readonly BindableProperty VideoSourceProperty =
-            BindableProperty.Create(nameof(VideoSource), typeof(ObservableCollection<string>), typeof(VideoCustom));
+            BindableProperty.Create(nameof(VideoSource), typeof(ObservableCollection<string>), typeof(VideoCustom),
+                defaultValueCreator: bindable => new ObservableCollection<string>());
 
         /// <summary>
-        /// Paths of the clips to play in order. Setting a new playlist restarts playback at its
-        /// first clip.
+        /// Paths of the clips to play in order; empty until a playlist is set. Setting a new
+        /// playlist restarts playback at its first clip.
         /// </summary>
         public ObservableCollection<string> VideoSource
         {

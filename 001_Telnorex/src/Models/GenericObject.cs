@@ -4,8 +4,8 @@ namespace Telnorex.Models
     using System.Collections.Generic;
 
     /// <summary>
-    /// Sources and aggregations answer of the server. One class holds the members of the three
-    /// shapes it comes in: sources with their intervals, donut items, and combo items with series.
+    /// Sources and aggregations answer of the server. One class holds the members of the two
+    /// shapes it comes in: sources with their intervals, and combo items with series.
     /// </summary>
     public class GenericObject
     {
@@ -21,7 +21,6 @@ namespace Telnorex.Models
             public List<Source> sources { get; set; }
             public ApplianceInterval[] applianceInterval { get; set; }
             public List<ApplianceType> appliance_type { get; set; }
-            public double value { get; set; }
             public string source_type { get; set; }
             public string chart_type { get; set; }
             public string source_name { get; set; }
@@ -72,8 +71,6 @@ namespace Telnorex.Models
         {
             public string brand_name { get; set; }
             public string brand_label { get; set; }
-            public string energy { get; set; }
-            public string color { get; set; }
         }
 
         public class ColorMap

@@ -226,7 +226,11 @@ namespace Telnorex.ViewModels
             try
             {
                 _playingAnimationType = _isNotificationVisible ? PlayingAnimationType.BeginNotification : PlayingAnimationType.Normal;
-                Play(_animationManagerService.GetFirstAnimations());
+                var playlist = _animationManagerService.GetFirstAnimations();
+                // The renderer loops only a player made for a playlist of several clips, so a
+                // player made before (for no clip) is released first.
+                _videoPlayer.RemoveVideo();
+                Play(playlist);
                 _isAnimationPlaying = true;
             }
             catch (Exception e)

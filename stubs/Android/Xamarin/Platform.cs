@@ -164,8 +164,9 @@ namespace Xamarin.Forms.Platform.Android
 
     /// <summary>
     /// The screen of the headless device. Whenever the main looper goes idle it lays out the pages
-    /// on screen (the application's main page, its modal pages and the popups) to the display size,
-    /// makes a newly shown main page appear, and creates once the renderer of each element on those
+    /// on screen (the application's main page and the page it shows, its modal pages and the
+    /// popups) to the display size, makes pages that came on screen appear and those that left it
+    /// disappear, and creates once the renderer of each element on those
     /// pages whose type has an [ExportRenderer], attaching its native view to the window; renderers
     /// of elements that left the screen are detached.
     /// </summary>
@@ -175,7 +176,7 @@ namespace Xamarin.Forms.Platform.Android
         private readonly Application _application;
         private readonly Dictionary<VisualElement, IVisualElementRenderer> _renderers = new Dictionary<VisualElement, IVisualElementRenderer>();
         private readonly Dictionary<Page, Rectangle> _laidOut = new Dictionary<Page, Rectangle>();
-        private Page _shownMainPage;
+        private List<Page> _shownPages = new List<Page>();
 
         private Platform(Activity activity, Application application)
         {
@@ -224,34 +225,58 @@ namespace Xamarin.Forms.Platform.Android
         {
             var metrics = _activity.Resources.DisplayMetrics;
             var bounds = new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density);
-            var pages = GetScreenPages();
+            var roots = GetScreenPages();
 
-            var mainPage = _application.MainPage;
-            if (mainPage != _shownMainPage)
-            {
-                var old = _shownMainPage;
-                _shownMainPage = mainPage;
-                (old as IPageController)?.SendDisappearing();
-                Render(pages, bounds);
-                (mainPage as IPageController)?.SendAppearing();
-            }
-
-            Render(pages, bounds);
-        }
-
-        private void Render(IReadOnlyList<Page> pages, Rectangle bounds)
-        {
-            foreach (var page in pages)
-            {
-                if (!_laidOut.TryGetValue(page, out var laidOut) || laidOut != bounds)
-                {
-                    _laidOut[page] = bounds;
-                    page.Layout(bounds);
-                }
-            }
-            foreach (var gone in _laidOut.Keys.Except(pages).ToList())
+            var shown = new List<Page>();
+            foreach (var root in roots)
+                LayOut(root, bounds, shown);
+            foreach (var gone in _laidOut.Keys.Except(shown).ToList())
                 _laidOut.Remove(gone);
 
+            Render(roots);
+
+            // Pages that left the screen disappear, then pages that came on it appear (popups
+            // appear and disappear through their own navigation).
+            var popups = roots.Where(IsPopup).ToList();
+            shown = shown.Where(p => !popups.Contains(p)).ToList();
+            foreach (var page in Enumerable.Reverse(_shownPages).Where(p => !shown.Contains(p)).ToList())
+                ((IPageController)page).SendDisappearing();
+            var appearing = shown.Where(p => !_shownPages.Contains(p)).ToList();
+            _shownPages = shown;
+            foreach (var page in appearing)
+                ((IPageController)page).SendAppearing();
+        }
+
+        /// <summary>
+        /// Gives the page the area and goes down to the page it shows: the current page of a
+        /// navigation page (below its 56 dp bar when shown), of a tabbed page, or a flyout's detail.
+        /// </summary>
+        private void LayOut(Page page, Rectangle area, List<Page> shown)
+        {
+            shown.Add(page);
+            if (!_laidOut.TryGetValue(page, out var laidOut) || laidOut != area)
+            {
+                _laidOut[page] = area;
+                page.Layout(area);
+            }
+
+            switch (page)
+            {
+                case NavigationPage navigation when navigation.CurrentPage != null:
+                    var bar = NavigationPage.GetHasNavigationBar(navigation.CurrentPage) ? 56 : 0;
+                    LayOut(navigation.CurrentPage, new Rectangle(0, bar, area.Width, area.Height - bar), shown);
+                    break;
+                case TabbedPage tabbed when tabbed.CurrentPage != null:
+                    LayOut(tabbed.CurrentPage, new Rectangle(0, 48, area.Width, area.Height - 48), shown);
+                    break;
+                case FlyoutPage flyout when flyout.Detail != null:
+                    LayOut(flyout.Detail, area, shown);
+                    break;
+            }
+        }
+
+        private void Render(IReadOnlyList<Page> pages)
+        {
             var onScreen = new HashSet<VisualElement>();
             foreach (var page in pages)
                 Collect(page, onScreen);
@@ -274,6 +299,16 @@ namespace Xamarin.Forms.Platform.Android
                 _renderers[gone].View.DispatchDetachedFromWindow();
                 _renderers.Remove(gone);
             }
+        }
+
+        private static bool IsPopup(Page page)
+        {
+            for (var type = page.GetType(); type != null; type = type.BaseType)
+            {
+                if (type.FullName == "Rg.Plugins.Popup.Pages.PopupPage")
+                    return true;
+            }
+            return false;
         }
 
         private static void Collect(Element element, HashSet<VisualElement> found)
