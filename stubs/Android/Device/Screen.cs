@@ -349,10 +349,10 @@ namespace AndroidDevice
                     case Android.Webkit.WebView web:
                         parts.Add(DescribePage(web.Data, web.Url));
                         break;
-                    case Android.Views.TextureView texture when texture.Visibility == Android.Views.ViewStates.Visible:
+                    case Android.Views.TextureView texture:
                         parts.Add(DescribePlayer(texture.Player));
                         break;
-                    case Android.Widget.VideoView video when video.Visibility == Android.Views.ViewStates.Visible:
+                    case Android.Widget.VideoView video:
                         parts.Add(DescribePlayer(video.Player));
                         break;
                 }
@@ -377,6 +377,8 @@ namespace AndroidDevice
         {
             if (player?.DataSource == null)
                 return "vidéo: rien";
+            if (player.Duration == 0)
+                return $"vidéo: {System.IO.Path.GetFileName(player.DataSource)} (illisible)";
             return $"vidéo: {System.IO.Path.GetFileName(player.DataSource)} ({(player.IsPlaying ? "en lecture" : "arrêtée")} {player.CurrentPosition / 1000.0:0.0}/{player.Duration / 1000.0:0.0} s)";
         }
 
