@@ -79,13 +79,26 @@ namespace Telnorex.Server
             return png.ToArray();
         }
 
-        /// <summary>A minimal ISO media file (ftyp box, then a free box naming the clip).</summary>
+        /// <summary>A minimal ISO media file (ftyp box, a free box naming the clip, then a moov box
+        /// whose headers give a 4-second 1280x720 clip: mvhd with the duration, tkhd with the size).</summary>
         public static byte[] Mp4(string name)
         {
             var ms = new MemoryStream();
             var ftyp = Encoding.ASCII.GetBytes("isom\0\0\u0002\0isomiso2mp41");
             Box(ms, "ftyp", ftyp);
             Box(ms, "free", Encoding.UTF8.GetBytes(name));
+            var mvhd = new byte[100];
+            BigEndian(mvhd, 12, 1000); // timescale: milliseconds
+            BigEndian(mvhd, 16, 4000); // duration
+            var tkhd = new byte[84];
+            BigEndian(tkhd, 76, 1280u << 16); // width, 16.16 fixed point
+            BigEndian(tkhd, 80, 720u << 16); // height
+            var trak = new MemoryStream();
+            Box(trak, "tkhd", tkhd);
+            var moov = new MemoryStream();
+            Box(moov, "mvhd", mvhd);
+            Box(moov, "trak", trak.ToArray());
+            Box(ms, "moov", moov.ToArray());
             return ms.ToArray();
         }
 

@@ -82,6 +82,9 @@ namespace Telnorex.Tests
             using (var host = new TestHost(server.Server.BaseAddress).Launch(model))
             {
                 Assert.True(await new SolsatraService().Login());
+                // As the background sync does: the old rows go first (which also makes the tables).
+                new DatabaseManagerService().DeleteAdvices();
+                new DatabaseManagerService().DeleteAdvicesCategory();
                 await new SolsatraService().GetAdvices();
                 Settings.DateTimeDownloadAdvices = stale ? DateTime.Now.AddDays(-10) : DateTime.Now;
                 Open(host, () => new AdvicesPage());
@@ -134,6 +137,7 @@ namespace Telnorex.Tests
         {
             Page page = null;
             host.Run(() => Application.Current.MainPage.Navigation.PushAsync(page = create()));
+            File.AppendAllText("/tmp/g3-debug.txt", host.ScreenText + "\n");
             return page;
         }
 

@@ -46,6 +46,12 @@ namespace Telnorex.Droid.CustomControls
                 {
                     _videoPlayer = new MediaPlayer();
 
+                    // A player made after RemoveVideo draws on the surface the view already has.
+                    if (_surface != null)
+                    {
+                        _videoPlayer.SetSurface(_surface);
+                    }
+
                     if (Element.VideoSource.Count > 1)
                     {
                         _videoPlayer.Completion += (o, eventArgs) =>
@@ -101,6 +107,8 @@ namespace Telnorex.Droid.CustomControls
         private int _videoIndex;
 
         private MediaPlayer _videoPlayer;
+
+        private Surface _surface;
 
         protected override void OnElementChanged(ElementChangedEventArgs<VideoCustom> e)
         {
@@ -283,11 +291,13 @@ namespace Telnorex.Droid.CustomControls
 
         public void OnSurfaceTextureAvailable(SurfaceTexture surface, int width, int height)
         {
-            VideoPlayer.SetSurface(new Surface(surface));
+            _surface = new Surface(surface);
+            VideoPlayer.SetSurface(_surface);
         }
 
         public bool OnSurfaceTextureDestroyed(SurfaceTexture surface)
         {
+            _surface = null;
             RemoveVideo();
             // Returning false means the caller releases the SurfaceTexture itself.
             return false;

@@ -142,7 +142,7 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on this device.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new HeadlessIsolatedStorage();
 
         /// <summary>
         /// The device has no browser: the address is written out.
