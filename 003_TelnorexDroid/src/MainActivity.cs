@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using Plugin.FirebasePushNotification;
+using Plugin.FirebasePushNotification.Abstractions;
 using Telnorex.DataAccess.Databases;
 using Telnorex.DataAccess.Interfaces;
 using Telnorex.Droid.Services;
@@ -41,10 +42,17 @@ namespace Telnorex.Droid
             DependencyService.Register<IDownloader, Downloader>();
             DependencyService.Register<IFolderManagerService, FolderManagerService>();
 
-            CrossFirebasePushNotification.Current.OnNotificationReceived += (sender, e) =>
-                DependencyService.Get<INotificationService>().CreateNotification(e);
+            // Removed first: a second OnCreate in the same process must not hand each message on
+            // twice.
+            CrossFirebasePushNotification.Current.OnNotificationReceived -= OnNotificationReceived;
+            CrossFirebasePushNotification.Current.OnNotificationReceived += OnNotificationReceived;
 
             LoadApplication(new App());
+        }
+
+        private static void OnNotificationReceived(object sender, FirebasePushNotificationDataEventArgs e)
+        {
+            DependencyService.Get<INotificationService>().CreateNotification(e);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -21,6 +22,14 @@ namespace Telnorex.Tests
     /// </summary>
     public class LoginAndHomeTests
     {
+        public LoginAndHomeTests()
+        {
+            // Popups and their open flags are process-wide: none is left from another test.
+            while (PopupNavigation.Instance.PopupStack.Any())
+                PopupNavigation.Instance.PopAsync();
+            App.IsCaldabex = false;
+        }
+
         private static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -50,7 +59,7 @@ namespace Telnorex.Tests
                 if (email != "")
                     host.Execute("type E-mail " + email);
                 if (password != "")
-                    host.Execute("type \"Mot de passe\" " + password);
+                    host.Execute("type Mot de passe " + password);
                 host.Execute("tap Se connecter");
 
                 Assert.Contains(warning, host.ScreenText);
@@ -65,15 +74,18 @@ namespace Telnorex.Tests
             using (var host = new TestHost(server.BaseAddress).Launch())
             {
                 host.Execute("type E-mail resident@telnorex.local");
-                host.Execute("type \"Mot de passe\" telnorex");
+                host.Execute("type Mot de passe telnorex");
                 host.Execute("tap Se connecter");
+                var isWaitingPopupShown = false;
+                for (var i = 0; i < 300 && !(host.CurrentPage is HomePage && !PopupNavigation.Instance.PopupStack.Any()); i++)
+                {
+                    isWaitingPopupShown |= PopupNavigation.Instance.PopupStack.Any(p => p is WaitingPopup);
+                    host.Execute("wait 0.1");
+                }
 
+                // The popup was shown, then the first download's "AllData"/"Downloaded" closed it.
+                Assert.True(isWaitingPopupShown);
                 Assert.IsType<HomePage>(host.CurrentPage);
-                Assert.IsType<WaitingPopup>(PopupNavigation.Instance.PopupStack.Last());
-
-                // The first download's "AllData"/"Downloaded" closes it.
-                for (var i = 0; i < 30 && PopupNavigation.Instance.PopupStack.Any(); i++)
-                    host.Execute("wait 1");
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
 
                 host.Execute("tap burger_menu.png");
@@ -87,12 +99,17 @@ namespace Telnorex.Tests
         [Fact]
         public void RefusedLoginShowsTheWarningAndEnablesTheButtonAgain()
         {
-            // No server answers: the login is refused.
-            using (var host = new TestHost().Launch())
+            // The server knows another client secret: it refuses the login.
+            var data = Path.Combine(Path.GetTempPath(), "telnorex-g1-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(data, File.ReadAllText(LocalServer.DefaultDataPath).Replace("local-secret", "other-secret"));
+            using (var server = LocalServer.Start(FreePort(), data))
+            using (var host = new TestHost(server.BaseAddress).Launch())
             {
                 host.Execute("type E-mail resident@telnorex.local");
-                host.Execute("type \"Mot de passe\" telnorex");
+                host.Execute("type Mot de passe telnorex");
                 host.Execute("tap Se connecter");
+                for (var i = 0; i < 10 && !PopupNavigation.Instance.PopupStack.Any(); i++)
+                    host.Execute("wait 1");
 
                 Assert.Contains("E-mail ou mot de passe incorrect.", host.ScreenText);
                 Assert.True(host.Read(() => ((LoginViewModel)host.CurrentPage.BindingContext).IsLoginButtonEnabled));
@@ -115,7 +132,6 @@ namespace Telnorex.Tests
                 host.Execute("tap " + entry);
 
                 Assert.IsType(page, host.CurrentPage);
-                App.IsCaldabex = false;
             }
         }
 
@@ -190,10 +206,10 @@ namespace Telnorex.Tests
 
                 host.Execute("tap " + button);
 
-                Assert.DoesNotContain("Éteignez la lumière du salon", host.ScreenText);
                 var stored = host.Read(() => new DatabaseManagerService().GetNotifications().Single());
                 Assert.Equal(isRead, stored.IsRead);
                 Assert.Equal(isIgnored, stored.IsIgnored);
+                Assert.DoesNotContain("Éteignez la lumière du salon", host.ScreenText);
             }
         }
 

@@ -137,7 +137,6 @@ namespace Telnorex.Tests
         {
             Page page = null;
             host.Run(() => Application.Current.MainPage.Navigation.PushAsync(page = create()));
-            File.AppendAllText("/tmp/g3-debug.txt", host.ScreenText + "\n");
             return page;
         }
 

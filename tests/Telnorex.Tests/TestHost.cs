@@ -3,6 +3,7 @@ using System.IO;
 using Android.Content;
 using Android.OS;
 using AndroidDevice;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
 
@@ -87,10 +88,19 @@ namespace Telnorex.Tests
         /// </summary>
         public string Execute(string command) => Device.Execute(command);
 
+        /// <summary>
+        /// Ends the app as the end of its process would: its services stop and its popups close
+        /// (its timers stop at the next launch's Forms.Init).
+        /// </summary>
         public void Dispose()
         {
             foreach (var service in Context.GetRunningServices())
                 Android.App.Application.Context.StopService(new Intent(Android.App.Application.Context, service.GetType()));
+            Looper.MainLooper.Send(() =>
+            {
+                while (PopupNavigation.Instance.PopupStack.Count > 0)
+                    PopupNavigation.Instance.PopAsync();
+            });
             AndroidDevice.Device.Settle();
             Environment.SetEnvironmentVariable("HOME", _oldHome);
             Environment.SetEnvironmentVariable("TELNOREX_SERVER", _oldServer);

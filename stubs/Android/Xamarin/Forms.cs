@@ -150,14 +150,17 @@ namespace Xamarin.Forms.Platform.Android
         public void OpenUriAction(Uri uri) => Console.WriteLine("[navigateur] " + uri);
 
         /// <summary>
-        /// Each tick is posted to the main looper; the timer goes on while the callback returns true.
+        /// Each tick is posted to the main looper; the timer goes on while the callback returns true
+        /// and while these services are in place (a new Forms.Init is a new app process).
         /// </summary>
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
             timer = new Timer(_ => Looper.MainLooper.Post(() =>
             {
-                if (callback())
+                if (Device.PlatformServices != this)
+                    timer.Dispose();
+                else if (callback())
                     timer.Change(interval, Timeout.InfiniteTimeSpan);
                 else
                     timer.Dispose();
