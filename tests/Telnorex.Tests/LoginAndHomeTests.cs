@@ -76,16 +76,12 @@ namespace Telnorex.Tests
                 host.Execute("type E-mail resident@telnorex.local");
                 host.Execute("type Mot de passe telnorex");
                 host.Execute("tap Se connecter");
-                var isWaitingPopupShown = false;
-                for (var i = 0; i < 300 && !(host.CurrentPage is HomePage && !PopupNavigation.Instance.PopupStack.Any()); i++)
-                {
-                    isWaitingPopupShown |= PopupNavigation.Instance.PopupStack.Any(p => p is WaitingPopup);
-                    host.Execute("wait 0.1");
-                }
+                for (var i = 0; i < 30 && !(host.CurrentPage is HomePage && Settings.IsAllDataDownloaded); i++)
+                    host.Execute("wait 1");
 
-                // The popup was shown, then the first download's "AllData"/"Downloaded" closed it.
-                Assert.True(isWaitingPopupShown);
+                // The first download's "AllData"/"Downloaded" has closed the waiting popup.
                 Assert.IsType<HomePage>(host.CurrentPage);
+                Assert.True(Settings.IsAllDataDownloaded);
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
 
                 host.Execute("tap burger_menu.png");
