@@ -97,6 +97,9 @@ namespace SQLiteNetExtensions.Extensions
                     continue;
                 }
 
+                // The children's table may not exist yet (fresh install): create it as DatabaseAccess does.
+                var childType = Relations.ElementType(property);
+                conn.CreateTable(childType, conn.GetMapping(childType).CreateFlags);
                 var primaryKey = mapping.PK.GetValue(element);
                 foreach (var child in children)
                 {

@@ -2,40 +2,29 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using SQLite.Net;
-using SQLite.Net.Platform.XamarinAndroid;
 using Telnorex.DataAccess.Databases;
 using Telnorex.DataAccess.Databases.Entities;
 using Telnorex.DataAccess.Interfaces;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace Telnorex.Tests
 {
     /// <summary>
     /// DatabaseAccess on a real SQLite file, reached through the ISqLite and ILogService that
-    /// DependencyService hands out, as in the app.
-    /// TODO: go through 003's SqLiteConn and Forms.Init once they compile.
+    /// DependencyService hands out once the app has started (003's SqLiteConn and LogService).
     /// </summary>
-    public class DataAccessTests
+    public class DataAccessTests : IClassFixture<DataAccessTests.LaunchedApp>
     {
-        private static readonly TestSqLite Sqlite = new TestSqLite();
-        private static readonly TestLog Log = new TestLog();
-
-        static DataAccessTests()
+        /// <summary>
+        /// Started once for the class: the start registers the SQLite connection and the log.
+        /// </summary>
+        public sealed class LaunchedApp : IDisposable
         {
-            try
-            {
-                _ = Device.PlatformServices;
-            }
-            catch (InvalidOperationException)
-            {
-                Device.PlatformServices = DispatchProxy.Create<IPlatformServices, AssembliesOnly>();
-            }
-            DependencyService.RegisterSingleton<ISqLite>(Sqlite);
-            DependencyService.RegisterSingleton<ILogService>(Log);
+            private readonly TestHost _host = new TestHost().Launch();
+
+            public void Dispose() => _host.Dispose();
         }
 
         private static AdviceCategoryEntity Category(string name) => new AdviceCategoryEntity
@@ -59,6 +48,11 @@ namespace Telnorex.Tests
         public void CategoryInsertedWithItsAdvicesReadsBackWithThem()
         {
             ClearAdvices();
+            // As on a fresh install, the advices' table is not there yet.
+            using (var connection = DependencyService.Get<ISqLite>().GetConnection())
+            {
+                connection.DropTable<AdviceEntity>();
+            }
             new DatabaseAccess<AdviceCategoryEntity>().InsertItems(new[] { Category("2 Lumière") }, true);
 
             var category = Assert.Single(new DatabaseAccess<AdviceCategoryEntity>().GetItems());
@@ -99,8 +93,11 @@ namespace Telnorex.Tests
         [Fact]
         public void FailingConnectionIsLoggedAndGivesEmptyListOrNull()
         {
-            var logged = Log.Lines.Count;
-            Sqlite.Fail = true;
+            var sqlite = DependencyService.Get<ISqLite>();
+            var error = Console.Error;
+            var log = new StringWriter();
+            DependencyService.RegisterSingleton<ISqLite>(new FailingSqLite());
+            Console.SetError(log);
             try
             {
                 Assert.Empty(new DatabaseAccess<AnimationEntity>().GetItems());
@@ -108,47 +105,15 @@ namespace Telnorex.Tests
             }
             finally
             {
-                Sqlite.Fail = false;
+                Console.SetError(error);
+                DependencyService.RegisterSingleton(sqlite);
             }
-            Assert.True(Log.Lines.Count >= logged + 2);
+            Assert.Equal(2, log.ToString().Split("E/Telnorex: System.IO.IOException: base inaccessible").Length - 1);
         }
 
-        private class TestSqLite : ISqLite
+        private class FailingSqLite : ISqLite
         {
-            private readonly string _path = Path.Combine(Path.GetTempPath(), "telnorex-tests-" + Guid.NewGuid().ToString("N") + ".db3");
-
-            public bool Fail { get; set; }
-
-            public SQLiteConnection GetConnection()
-            {
-                if (Fail)
-                {
-                    throw new IOException("base inaccessible");
-                }
-                return new SQLiteConnection(new SQLitePlatformAndroid(), _path);
-            }
-        }
-
-        private class TestLog : ILogService
-        {
-            public List<string> Lines { get; } = new List<string>();
-
-            public void WriteLog(string log) => Lines.Add(log);
-        }
-
-        /// <summary>
-        /// Headless platform services for DependencyService: it only needs the assemblies.
-        /// </summary>
-        public class AssembliesOnly : DispatchProxy
-        {
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                if (targetMethod.Name == nameof(IPlatformServices.GetAssemblies))
-                {
-                    return AppDomain.CurrentDomain.GetAssemblies();
-                }
-                throw new NotSupportedException(targetMethod.Name);
-            }
+            public SQLiteConnection GetConnection() => throw new IOException("base inaccessible");
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Android.Content;
 using Android.OS;
 using AndroidDevice;
@@ -43,6 +45,16 @@ namespace Telnorex.Tests
         }
 
         public string Home { get; }
+
+        /// <summary>
+        /// The tests run in the device's locale (fr-FR), as ActivityThread.Launch sets it.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void UseDeviceLocale()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("fr-FR");
+            CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo("fr-FR");
+        }
 
         public AndroidDevice.Device Device { get; private set; }
 

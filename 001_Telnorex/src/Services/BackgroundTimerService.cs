@@ -23,10 +23,6 @@ namespace Telnorex.Services
 
             var solsatraService = new SolsatraService();
 
-            var homeDataService = new HomeDataService();
-            var homeData = await homeDataService.GetHomeDataAsync();
-            MessagingCenter.Send("Home", "Refresh", homeData);
-
             // Each block clears its tables before fetching, so screens may see empty data until
             // FinishLoading true arrives.
             if (Settings.IsFirstDownloadAfterConnection || SolsatraService.AreInstantaneousDataNotRefresh())
@@ -51,6 +47,11 @@ namespace Telnorex.Services
                 Constants.IsServiceInstantaneousRunning = false;
                 MessagingCenter.Send("Instantaneous", "FinishLoading", true);
             }
+
+            // Built once the instants are saved: the home's CO2 is read from the carbon table.
+            var homeDataService = new HomeDataService();
+            var homeData = await homeDataService.GetHomeDataAsync();
+            MessagingCenter.Send("Home", "Refresh", homeData);
 
             if (Settings.IsFirstDownloadAfterConnection || SolsatraService.AreAggregatedDataNotRefreshed())
                 await solsatraService.GetConsumptionData();

@@ -643,6 +643,12 @@ namespace Telnorex.Services
             if (!Constants.IsInternetConnected) return;
             // cancel if LoginToken is null
             if (string.IsNullOrEmpty(Constants.LoginToken)) return;
+            // The consumption screens wait on this flag for "Consumption"/"FinishLoading" true.
+            Constants.IsServiceAggregatedRunning = true;
+            // Every writer below only appends, so the old rows go first.
+            _databaseManagerService.DeleteConsumptionYearEntity();
+            _databaseManagerService.DeleteConsumptionMonthEntity();
+            _databaseManagerService.DeleteConsumptionWeekEntity();
             // The sources and intervals tables are rebuilt only when the aggregated data is a day
             // old or more. The combo calls below read those tables, so they must stay after this
             // step.
@@ -717,6 +723,8 @@ namespace Telnorex.Services
             // This timestamp is written after every aggregate call has finished, even if some of
             // them failed and only logged the error.
             Settings.DateTimeDownloadAggregated = DateTime.Now;
+            Constants.IsServiceAggregatedRunning = false;
+            MessagingCenter.Send("Consumption", "FinishLoading", true);
         }
 
         public async Task GetComboYearAggregated(string source)
@@ -758,6 +766,7 @@ namespace Telnorex.Services
                                             new ConsumptionYearEntity
                                             {
                                                 Value = data.value,
+                                                Date = DateTime.Parse(data.category),
                                                 SourceType = period.source_type,
                                                 ChartType = period.chart_type,
                                                 Name = data.label == null ? (applianceType == null ? period.source_name : SourceDisplayNameToName(applianceType.brand_name)) : data.label,
@@ -812,6 +821,7 @@ namespace Telnorex.Services
                                             new ConsumptionMonthEntity
                                             {
                                                 Value = data.value,
+                                                Date = DateTime.Parse(data.category),
                                                 SourceType = period.source_type,
                                                 ChartType = period.chart_type,
                                                 Name = data.label == null ? (applianceType == null ? period.source_name : SourceDisplayNameToName(applianceType.brand_name)) : data.label,
@@ -866,6 +876,7 @@ namespace Telnorex.Services
                                             new ConsumptionWeekEntity
                                             {
                                                 Value = data.value,
+                                                Date = DateTime.Parse(data.category),
                                                 SourceType = period.source_type,
                                                 ChartType = period.chart_type,
                                                 Name = data.label == null ? (applianceType == null ? period.source_name : SourceDisplayNameToName(applianceType.brand_name)) : data.label,
@@ -929,6 +940,7 @@ namespace Telnorex.Services
                                             new ConsumptionYearEntity
                                             {
                                                 Value = data.value,
+                                                Date = DateTime.Parse(data.category),
                                                 SourceType = period.source_type,
                                                 ChartType = period.chart_type,
                                                 Name = data.label == null ? (applianceType == null ? period.source_name : applianceType.brand_name) : data.label,
@@ -988,6 +1000,7 @@ namespace Telnorex.Services
                                             new ConsumptionMonthEntity
                                             {
                                                 Value = data.value,
+                                                Date = DateTime.Parse(data.category),
                                                 SourceType = period.source_type,
                                                 ChartType = period.chart_type,
                                                 Name = data.label == null ? (applianceType == null ? period.source_name : SourceDisplayNameToName(applianceType.brand_name)) : data.label,
@@ -1048,6 +1061,7 @@ namespace Telnorex.Services
                                             new ConsumptionWeekEntity
                                             {
                                                 Value = data.value,
+                                                Date = DateTime.Parse(data.category),
                                                 SourceType = period.source_type,
                                                 ChartType = period.chart_type,
                                                 Name = data.label == null ? (applianceType == null ? period.source_name : SourceDisplayNameToName(applianceType.brand_name)) : data.label,

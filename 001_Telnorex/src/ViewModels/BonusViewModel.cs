@@ -70,7 +70,7 @@ namespace Telnorex.ViewModels
                 var bonus = double.Parse(instantaneous.FirstOrDefault(i => i.SensorId.Contains("data_bonus_euros")).Value, CultureInfo.InvariantCulture);
                 PercentStage = CalculatePercentStage(bonus);
                 var htmlContent = _stringFromHtmlFileService.CreateCompleteFileContent(
-                    $"['', {bonus}]", 0d, "Area", false);
+                    $"['', {bonus.ToString().Replace(",", ".")}]", 0d, "Area", false);
                 // The placeholder names must match the text in the HTML template exactly.
                 htmlContent = htmlContent.Replace("TICKSAREMPLACER", GetTicks());
                 htmlContent = htmlContent.Replace("VALEURMAXAREMPLACER", Constants.MaxPrime.ToString());

@@ -180,9 +180,14 @@ namespace Telnorex.ViewModels
 
                 BackgroundService.StartPooling();
 
-                await Task.Run(() => DownloadAnimations(solsatraService));
-                if (_isAppearing)
-                    Device.BeginInvokeOnMainThread(StartAnimation);
+                // A playlist started while the clips were coming in may lack some of them: it is
+                // started again once they are all there.
+                if (await Task.Run(() => DownloadAnimations(solsatraService)) && _isAppearing)
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        StopAnimation();
+                        StartAnimation();
+                    });
             }
             catch (Exception e)
             {
@@ -197,21 +202,19 @@ namespace Telnorex.ViewModels
         /// <summary>
         /// When the server's clips differ from the stored ones, the old ones are gone and every
         /// clip is downloaded again; the downloader stores each one once its file is written.
+        /// Returns true when clips were downloaded.
         /// </summary>
-        private async Task DownloadAnimations(SolsatraService solsatraService)
+        private async Task<bool> DownloadAnimations(SolsatraService solsatraService)
         {
             var animationRootObject = await solsatraService.GetAnimations();
             var animations = animationRootObject?.Animations;
-            if (animations == null || animations.Count == 0)
-                return;
+            if (animations == null || animations.Count == 0 || !_animationManagerService.CheckDifferenceAnimations(animations))
+                return false;
 
-            if (_animationManagerService.CheckDifferenceAnimations(animations))
-            {
-                StopAnimation();
-                var downloader = DependencyService.Get<IDownloader>();
-                foreach (var animation in animations)
-                    downloader.DownloadFromUrl(animation);
-            }
+            var downloader = DependencyService.Get<IDownloader>();
+            foreach (var animation in animations)
+                downloader.DownloadFromUrl(animation);
+            return true;
         }
 
         /// <summary>

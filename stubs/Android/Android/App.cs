@@ -1,5 +1,6 @@
 // Stand-in for Android.App (Mono.Android): the application, activities, services and their manifest attributes, plus ActivityThread, which starts the app as Android does.
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Android.Content;
@@ -147,10 +148,17 @@ namespace Android.App
             metrics.Density = density;
             Window.HasNotch = notch;
 
+            // The device's locale (a French tablet): on the main thread and as default for the others.
+            var locale = CultureInfo.GetCultureInfo("fr-FR");
+            CultureInfo.DefaultThreadCurrentCulture = locale;
+            CultureInfo.DefaultThreadCurrentUICulture = locale;
+
             Firebase.Iid.FirebaseInstanceId.OnAppStart(Application.Context);
 
             return Looper.MainLooper.Send(() =>
             {
+                CultureInfo.CurrentCulture = locale;
+                CultureInfo.CurrentUICulture = locale;
                 var activity = (Activity)Activator.CreateInstance(type);
                 CurrentActivity = activity;
                 activity.PerformCreate(null);

@@ -391,6 +391,9 @@ namespace AndroidDevice
             body = Regex.Replace(Regex.Replace(body, "<[^>]+>", " "), @"\s+", " ").Trim();
             if (body.Length > 120)
                 body = body.Substring(0, 120) + "…";
+            // A chart page draws with its script: its data line stands for the text it shows.
+            if (body.Length == 0)
+                body = Regex.Match(html, @"var donnees = .*?;").Value;
             return $"page HTML {html.Length} car.{(title.Length > 0 ? " « " + title + " »" : "")}{(body.Length > 0 ? " : " + body : "")}";
         }
 
