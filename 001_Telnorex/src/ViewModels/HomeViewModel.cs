@@ -76,8 +76,8 @@ namespace Telnorex.ViewModels
                 Device.BeginInvokeOnMainThread(LoadNotification);
             });
 
+            // The mascot starts in OnAppearing, once the player's renderer follows its source.
             _videoPlayer.FinishedPlaying += OnClipFinished;
-            StartAnimation();
             Initialize();
         }
 

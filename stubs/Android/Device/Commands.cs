@@ -44,8 +44,17 @@ namespace AndroidDevice
                 case "js":
                     return Looper.MainLooper.Send(() => Js(rest));
                 case "push":
-                    Looper.MainLooper.Send(() => CrossFirebasePushNotification.Current.ReceiveNotification(
-                        new Dictionary<string, object> { { "body", rest } }));
+                    // Leading key=value words are data keys of the message (e.g. idAdvice=1).
+                    var data = new Dictionary<string, object>();
+                    var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
+                    while (words.Count > 1 && words[0].IndexOf('=') > 0)
+                    {
+                        var pair = words[0].Split('=', 2);
+                        data[pair[0]] = pair[1];
+                        words.RemoveAt(0);
+                    }
+                    data["body"] = string.Join(" ", words);
+                    Looper.MainLooper.Send(() => CrossFirebasePushNotification.Current.ReceiveNotification(data));
                     return "";
                 default:
                     return $"commande inconnue: {verb}";

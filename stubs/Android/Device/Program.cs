@@ -12,7 +12,7 @@ namespace AndroidDevice
         private const string Usage =
             "usage: Telnorex.Device [--model <name>] [--size <W>x<H>] [--density <d>] [--notch]\n" +
             "commands: show | tap <text or x:Name> | type <placeholder or x:Name> <text> | pick <picker> <item> |\n" +
-            "          back | rotate | js <data> | push <message> | wait <seconds> | quit";
+            "          back | rotate | js <data> | push [key=value …] <message> | wait <seconds> | quit";
 
         public static int Main(string[] args)
         {

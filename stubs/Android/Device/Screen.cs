@@ -209,6 +209,7 @@ namespace AndroidDevice
                     break;
                 case Switch sw:
                     item.Line = $"Interrupteur{label}: {(sw.IsToggled ? "oui" : "non")}";
+                    item.Texts.Add("Interrupteur");
                     break;
                 case CheckBox check:
                     item.Line = $"Case{label}: {(check.IsChecked ? "[x]" : "[ ]")}";
