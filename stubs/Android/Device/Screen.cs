@@ -217,6 +217,8 @@ namespace AndroidDevice
                 case Picker picker:
                     item.Line = $"Liste déroulante «{picker.Title}»{label}: {(picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-")}  (choix: {string.Join(" | ", picker.Items)})";
                     item.Texts.Add(picker.Title);
+                    // A picker without a title is named by the choice it shows.
+                    item.Texts.Add(picker.SelectedItem as string);
                     break;
                 case DatePicker date:
                     item.Line = $"Date{label}: {date.Date.ToString(date.Format)}";
@@ -266,9 +268,29 @@ namespace AndroidDevice
         private static void AddListItems(ListView list, List<ScreenItem> items, int depth)
         {
             var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-            for (var i = 0; i < cells.Count; i++)
+            if (!list.IsGroupingEnabled)
             {
-                var cell = cells[i];
+                AddCells(list, cells, 0, items, depth);
+                return;
+            }
+            // Grouped: each group's header cell, then its rows; the index counts headers and rows
+            // alike, as the list's row taps do.
+            var index = 0;
+            for (var g = 0; g < cells.Count; g++)
+            {
+                AddCells(list, new[] { cells[g] }, index++, items, depth);
+                var group = cells.GetGroup(g);
+                AddCells(list, group, index, items, depth + 1);
+                index += group.Count;
+            }
+        }
+
+        private static void AddCells(ListView list, IReadOnlyList<Cell> cells, int firstIndex, List<ScreenItem> items, int depth)
+        {
+            for (var n = 0; n < cells.Count; n++)
+            {
+                var i = firstIndex + n;
+                var cell = cells[n];
                 var entry = new ScreenItem { Element = cell, List = list, Cell = cell, Index = i, Item = cell.BindingContext, Depth = depth, Owner = list };
                 var texts = new List<string>();
                 switch (cell)
