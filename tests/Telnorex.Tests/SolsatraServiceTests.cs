@@ -63,6 +63,7 @@ namespace Telnorex.Tests
             var start = DateTime.Now;
             var refresh = LocalBuilding.Next<HomeEntity>("Home", "Refresh");
             var instantsLoaded = LocalBuilding.Next<bool>("Instantaneous", "FinishLoading", loaded => loaded);
+            var consumptionLoaded = LocalBuilding.Next<bool>("Consumption", "FinishLoading", loaded => loaded);
             var allData = LocalBuilding.Next<bool>("AllData", "Downloaded");
 
             new BackgroundTimerService().GetAllData();
@@ -70,6 +71,8 @@ namespace Telnorex.Tests
 
             Assert.Equal("3/5", (await refresh).LightText);
             Assert.True(instantsLoaded.IsCompleted);
+            Assert.True(consumptionLoaded.IsCompleted);
+            Assert.False(Constants.IsServiceAggregatedRunning);
             var db = new DatabaseManagerService();
             Assert.Contains(db.GetConsumptionInstants(), i => i.SensorId == "data_comparaisonanneeglissante" && i.Value == "-4.2");
             Assert.Contains(db.GetBonusInstants(), i => i.SensorId == "data_bonus_euros" && i.Value == "7.5");
@@ -82,7 +85,8 @@ namespace Telnorex.Tests
             Assert.Contains(solsatra.GetSavedDonutYearAggregate(), e => e.Total > 0);
             Assert.Contains(solsatra.GetSavedDonutMonthAggregate(), e => e.Total > 0);
             Assert.Contains(solsatra.GetSavedDonutWeekAggregate(), e => e.Total > 0);
-            Assert.NotEmpty(solsatra.GetSavedComboYearAggregate("Tout"));
+            // Combo rows are dated by their period, the start of the server's bucket.
+            Assert.Contains(solsatra.GetSavedComboYearAggregate("Tout"), e => e.Period == DateTime.Now.ToString("MMMM yyyy") && e.Value > 0);
             Assert.NotEmpty(solsatra.GetSavedComboMonthBuildingAggregate("Tout"));
             var advices = solsatra.GetSavedAdvices();
             Assert.Equal(new[] { 1, 2, 3 }, advices.Select(c => c.Id).OrderBy(i => i));

@@ -24,8 +24,12 @@ namespace AndroidDevice
             }
 
             Console.OutputEncoding = System.Text.Encoding.UTF8;
+            // The screen keeps standard output; as on Android, what the app itself writes to the
+            // console goes to the log (standard error).
+            var screen = Console.Out;
+            Console.SetOut(Console.Error);
             var device = Device.Start(options);
-            Console.WriteLine(device.Show());
+            screen.WriteLine(device.Show());
 
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -35,16 +39,16 @@ namespace AndroidDevice
                     continue;
                 if (line == "quit")
                     break;
-                Console.WriteLine("> " + line);
+                screen.WriteLine("> " + line);
                 var result = device.Execute(line);
                 if (!string.IsNullOrEmpty(result))
-                    Console.WriteLine(result);
+                    screen.WriteLine(result);
                 if (device.Activity.IsFinishing)
                 {
-                    Console.WriteLine("(l'activité est terminée)");
+                    screen.WriteLine("(l'activité est terminée)");
                     break;
                 }
-                Console.WriteLine(device.Show());
+                screen.WriteLine(device.Show());
             }
             return 0;
         }
