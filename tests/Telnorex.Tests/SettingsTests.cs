@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Telnorex.Commons;
 using Telnorex.DataAccess.Databases;
@@ -7,6 +8,7 @@ using Telnorex.DataAccess.Databases.Entities;
 using Telnorex.Services;
 using Telnorex.ViewModels;
 using Telnorex.Views;
+using Telnorex.Views.Caldabex;
 using Telnorex.Views.Tablet;
 using Xamarin.Forms;
 using Xunit;
@@ -17,11 +19,16 @@ namespace Telnorex.Tests
     /// "Mon bâtiment" and the settings (profile, notification management), through their view
     /// models and views.
     /// </summary>
-    public class SettingsTests
+    public class SettingsTests : IDisposable
     {
         public SettingsTests()
         {
             G2Host.Start();
+        }
+
+        public void Dispose()
+        {
+            App.IsCaldabex = false;
         }
 
         [Fact]
@@ -58,11 +65,36 @@ namespace Telnorex.Tests
         }
 
         [Fact]
-        public void SettingsTabsShowTheProfileAndTheNotificationManagement()
+        public void AboutInfoclimatLinkOpensTheSite()
         {
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                using (var host = new TestHost().Launch())
+                {
+                    host.Run(() => Application.Current.MainPage = new NavigationPage(new AboutPage()));
+                    host.Execute("tap www.infoclimat.fr");
+                }
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Contains("[navigateur] http://www.infoclimat.fr/", output.ToString());
+        }
+
+        [Theory]
+        [InlineData(false, typeof(ProfilViewTablet))]
+        [InlineData(true, typeof(ProfilViewCaldabex))]
+        public void SettingsTabsShowTheProfileAndTheNotificationManagement(bool isCaldabex, Type profile)
+        {
+            App.IsCaldabex = isCaldabex;
             var vm = new SettingsMainViewModel(null);
             Assert.True(vm.Tabs[1].IsOpenned);
-            Assert.IsType<ProfilViewTablet>(vm.View);
+            Assert.IsType(profile, vm.View);
 
             vm.OnSelectedItemCommand.Execute("2");
 

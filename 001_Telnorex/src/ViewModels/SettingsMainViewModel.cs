@@ -21,7 +21,7 @@ namespace Telnorex.ViewModels
         {
             Tabs = new ObservableCollection<ConsumptionTabItem>
             {
-                new ConsumptionTabItem { Name = "Compte", IsOpenned = false },
+                new ConsumptionTabItem { IsOpenned = false },
                 new ConsumptionTabItem { Name = "Profil", IsOpenned = false },
                 new ConsumptionTabItem { Name = "Gestion des notifications", IsOpenned = false }
             };
