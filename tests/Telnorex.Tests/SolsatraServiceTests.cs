@@ -82,9 +82,9 @@ namespace Telnorex.Tests
             Assert.Contains(db.GetSources(), s => s.Name == "power_lighting");
             Assert.NotEmpty(db.GetIntervalBySource("power_lighting"));
             var solsatra = new SolsatraService();
-            Assert.Contains(solsatra.GetSavedDonutYearAggregate(), e => e.Total > 0);
-            Assert.Contains(solsatra.GetSavedDonutMonthAggregate(), e => e.Total > 0);
-            Assert.Contains(solsatra.GetSavedDonutWeekAggregate(), e => e.Total > 0);
+            Assert.Contains(solsatra.GetSavedDonutYearAggregate(), e => e.Name == "power_heating" && e.Total > 0);
+            Assert.Contains(solsatra.GetSavedDonutMonthAggregate(), e => e.Name == "power_heating" && e.Total > 0);
+            Assert.Contains(solsatra.GetSavedDonutWeekAggregate(), e => e.Name == "power_heating" && e.Total > 0);
             // Combo rows are dated by their period, the start of the server's bucket.
             Assert.Contains(solsatra.GetSavedComboYearAggregate("Tout"), e => e.Period == DateTime.Now.ToString("MMMM yyyy") && e.Value > 0);
             Assert.NotEmpty(solsatra.GetSavedComboMonthBuildingAggregate("Tout"));

@@ -24,6 +24,7 @@ namespace Telnorex.Models
             public string source_type { get; set; }
             public string chart_type { get; set; }
             public string source_name { get; set; }
+            public double value { get; set; }
             public ColorMap color_map { get; set; }
             public SeriesData data { get; set; }
         }
@@ -71,6 +72,8 @@ namespace Telnorex.Models
         {
             public string brand_name { get; set; }
             public string brand_label { get; set; }
+            public string energy { get; set; }
+            public string color { get; set; }
         }
 
         public class ColorMap

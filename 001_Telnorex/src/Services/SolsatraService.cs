@@ -660,7 +660,7 @@ namespace Telnorex.Services
             // source for the current year, month and week.
             await GetDonutYearAggregated("household_consumption");
             await GetDonutMonthAggregated("household_consumption");
-            await GetCurrentWeekDataAsync("household_consumption");
+            await GetDonutWeekAggregated("household_consumption");
 
             await GetComboYearAggregated("power_lighting");
             await GetComboMonthAggregated("power_lighting");
@@ -725,6 +725,149 @@ namespace Telnorex.Services
             Settings.DateTimeDownloadAggregated = DateTime.Now;
             Constants.IsServiceAggregatedRunning = false;
             MessagingCenter.Send("Consumption", "FinishLoading", true);
+        }
+
+        /// <summary>
+        /// Get Yearly aggregate for householder
+        /// </summary>
+        /// <param name="source">Source of householder</param>
+        /// <returns></returns>
+        public async Task GetDonutYearAggregated(string source)
+        {
+            try
+            {
+                var env = Enviroment.Debug;
+                var response =
+                    await _client.GetAsync(
+                        $"{env.Endpoints.Aggregations}{source}/yearDonut/{DateTime.Now.Year}");
+                if (!response.IsSuccessStatusCode) return;
+                using (var responseStream = await response.Content.ReadAsStreamAsync())
+                {
+                    using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
+                    {
+                        var serializer = new JsonSerializer();
+                        var result = serializer.Deserialize<GenericObject>(reader);
+                        foreach (var item in result.data.objects)
+                        {
+                            // An empty appliance_type list means no brand. The row is then named
+                            // after the requested source, and its brand fields are stored as null.
+                            var applianceType = item.appliance_type.Count == 0 ? null : item.appliance_type[0];
+                            _databaseManagerService.AddConsumptionYearEntity(
+                                new ConsumptionYearEntity
+                                {
+                                    Value = item.value,
+                                    Total = item.value,
+                                    SourceType = item.source_type,
+                                    ChartType = item.chart_type,
+                                    Name = applianceType == null ? source : SourceDisplayNameToName( applianceType.brand_name),
+                                    Energy = applianceType?.energy,
+                                    Color = applianceType?.color,
+                                    BrandName = applianceType?.brand_name,
+                                    BrandLabel = applianceType?.brand_label,
+                                    Unit = "kwh"
+                                });
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Get Monthly aggregate for householder
+        /// </summary>
+        /// <param name="source">Source of householder</param>
+        /// <returns></returns>
+        public async Task GetDonutMonthAggregated(string source)
+        {
+            try
+            {
+                var env = Enviroment.Debug;
+                // The month key is the year and a two-digit month joined by an underscore. Month
+                // 3, for example, ends in "_03".
+                var response = await _client.GetAsync($"{env.Endpoints.Aggregations}{source}/monthDonut/{DateTime.Now.ToString("yyyy_MM")}");
+                if (!response.IsSuccessStatusCode) return;
+                using (var responseStream = await response.Content.ReadAsStreamAsync())
+                {
+                    using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
+                    {
+                        var serializer = new JsonSerializer();
+                        var result = serializer.Deserialize<GenericObject>(reader);
+                        foreach (var item in result.data.objects)
+                        {
+                            var applianceType = item.appliance_type.Count == 0 ? null : item.appliance_type[0];
+                            _databaseManagerService.AddConsumptionMonthEntity(
+                                new ConsumptionMonthEntity
+                                {
+                                    Value = item.value,
+                                    Total = item.value,
+                                    SourceType = item.source_type,
+                                    ChartType = item.chart_type,
+                                    Name = applianceType == null ? source : SourceDisplayNameToName(applianceType.brand_name),
+                                    Energy = applianceType?.energy,
+                                    Color = applianceType?.color,
+                                    BrandName = applianceType?.brand_name,
+                                    BrandLabel = applianceType?.brand_label,
+                                    Unit = "kwh"
+                                });
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Get weekly aggregate for householder
+        /// </summary>
+        /// <param name="source">Source of householder</param>
+        /// <returns></returns>
+        public async Task GetDonutWeekAggregated(string source)
+        {
+            try
+            {
+                var env = Enviroment.Debug;
+                var response =
+                    await _client.GetAsync(
+                        $"{env.Endpoints.Aggregations}{source}/weekDonut/{DateTime.Now.Year}-w{System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(DateTime.Now, System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.CalendarWeekRule, System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek)}");
+                if (!response.IsSuccessStatusCode) return;
+                using (var responseStream = await response.Content.ReadAsStreamAsync())
+                {
+                    using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
+                    {
+                        var serializer = new JsonSerializer();
+                        var result = serializer.Deserialize<GenericObject>(reader);
+                        foreach (var item in result.data.objects)
+                        {
+                            var applianceType = item.appliance_type.Count == 0 ? null : item.appliance_type[0];
+                            _databaseManagerService.AddConsumptionWeekEntity(
+                                new ConsumptionWeekEntity
+                                {
+                                    Value = item.value,
+                                    Total = item.value,
+                                    SourceType = item.source_type,
+                                    ChartType = item.chart_type,
+                                    Name = applianceType == null ? source : SourceDisplayNameToName(applianceType.brand_name),
+                                    Energy = applianceType?.energy,
+                                    Color = applianceType?.color,
+                                    BrandName = applianceType?.brand_name,
+                                    BrandLabel = applianceType?.brand_label,
+                                    Unit = "kwh"
+                                });
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
+            }
         }
 
         public async Task GetComboYearAggregated(string source)
