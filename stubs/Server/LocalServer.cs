@@ -42,12 +42,10 @@ namespace Telnorex.Server
         private readonly ConcurrentDictionary<string, string> _accessTokens = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, string> _loginTokens = new ConcurrentDictionary<string, string>();
         private readonly List<JsonNode> _feedbacks = new List<JsonNode>();
-        private readonly List<string> _fcmTokens = new List<string>();
         private bool _disposed;
 
         /// <summary>"http://127.0.0.1:{port}/", with the final '/'.</summary>
         public string BaseAddress { get; }
-        public int Port { get; }
         public DataStore Data { get; }
 
         /// <summary>
@@ -70,15 +68,8 @@ namespace Telnorex.Server
             get { lock (_feedbacks) return _feedbacks.Select(f => f.ToJsonString()).ToList(); }
         }
 
-        /// <summary>FCM tokens registered since the start, oldest first.</summary>
-        public IReadOnlyList<string> FcmTokens
-        {
-            get { lock (_fcmTokens) return _fcmTokens.ToList(); }
-        }
-
         private LocalServer(int port, string dataPath)
         {
-            Port = port;
             BaseAddress = $"http://127.0.0.1:{port}/";
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions
             {
@@ -214,29 +205,14 @@ namespace Telnorex.Server
                 return Json(new { access_token = token, token_type = "bearer", expires_in = 3600 });
             });
 
-            // Login (S2): needs the access token; e-mail and password, when sent (query, form or JSON
-            // body), must be a pair of the data file.
-            async Task<IResult> Login(HttpRequest request, string clientId)
+            // Login (S2): needs the access token.
+            app.MapGet("/api/login/{clientId?}", (HttpRequest request, string clientId) =>
             {
                 if (!IsAuthorized(request)) return Refused(request);
-                var body = HttpMethods.IsGet(request.Method) ? null : await ReadBody(request);
-                var email = Param(request, body, "email", "username", "login");
-                var password = Param(request, body, "password");
-                if (email != null || password != null)
-                {
-                    var users = Data.Current.Users ?? new List<UserData>();
-                    if (!users.Any(u => string.Equals(u.Email, email, StringComparison.OrdinalIgnoreCase) && u.Password == password))
-                    {
-                        _logger?.LogWarning("login refused for '{Email}'", email);
-                        return Json(new { error = "invalid_credentials" }, 401);
-                    }
-                }
                 var token = NewToken();
-                _loginTokens[token] = email ?? clientId ?? string.Empty;
+                _loginTokens[token] = clientId ?? string.Empty;
                 return Json(new { token });
-            }
-            app.MapGet("/api/login/{clientId?}", (HttpRequest request, string clientId) => Login(request, clientId));
-            app.MapPost("/api/login/{clientId?}", (HttpRequest request, string clientId) => Login(request, clientId));
+            });
 
             // Connection probe (S3).
             app.MapGet("/api/building/consumption", (HttpRequest request) =>
@@ -312,10 +288,6 @@ namespace Telnorex.Server
                 if (!IsAuthorized(request)) return Refused(request);
                 var token = Param(request, await ReadBody(request), "token_fcm");
                 if (string.IsNullOrEmpty(token)) return Json(new { error = "token_fcm missing" }, 400);
-                lock (_fcmTokens)
-                {
-                    if (!_fcmTokens.Contains(token)) _fcmTokens.Add(token);
-                }
                 return Json(new { token_fcm = token, registered = true });
             });
 

@@ -10,7 +10,6 @@ namespace Telnorex.Server
     public class ServerData
     {
         public List<ClientData> Clients { get; set; } = new List<ClientData>();
-        public List<UserData> Users { get; set; } = new List<UserData>();
         public BuildingData Building { get; set; } = new BuildingData();
         public List<RoomData> Rooms { get; set; } = new List<RoomData>();
         public List<ApplianceData> Appliances { get; set; } = new List<ApplianceData>();
@@ -26,12 +25,6 @@ namespace Telnorex.Server
     {
         public string Id { get; set; }
         public string Secret { get; set; }
-    }
-
-    public class UserData
-    {
-        public string Email { get; set; }
-        public string Password { get; set; }
     }
 
     public class BuildingData
@@ -179,8 +172,6 @@ namespace Telnorex.Server
                 _prefix[source.Name] = prefix;
             }
         }
-
-        public bool Has(string source) => source != null && _prefix.ContainsKey(source);
 
         private int Index(DateTime at)
         {

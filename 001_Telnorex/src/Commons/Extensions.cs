@@ -2,9 +2,6 @@ namespace Telnorex.Commons
 {
     using System;
     using System.Collections.Generic;
-    using System.Linq;
-    using Telnorex.DataAccess.Databases.Entities;
-    using Telnorex.Models;
 
     /// <summary>
     /// Extension methods shared by the services, view models and pages.
@@ -36,27 +33,6 @@ namespace Telnorex.Commons
                 list[i] = list[j];
                 list[j] = item;
             }
-        }
-
-        /// <summary>
-        /// Stored advice categories to the models the screens use.
-        /// </summary>
-        public static List<AdviceCategory> Map(this List<AdviceCategoryEntity> categories)
-        {
-            return categories.Select(category => new AdviceCategory
-            {
-                CategoryName = category.CategoryName,
-                Advices = category.Advices.Select(advice => new Advice
-                {
-                    Id = advice.Id,
-                    Title = advice.Title,
-                    Description = advice.Description,
-                    ThumbnailUrl = advice.ThumbnailUrl,
-                    Url = advice.Url,
-                    Type = advice.Type,
-                    Duration = advice.Duration
-                }).ToList()
-            }).ToList();
         }
     }
 }

@@ -2,7 +2,9 @@ namespace Telnorex.Commons
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using Telnorex.DataAccess.Databases.Entities;
+    using Telnorex.Models;
     using Telnorex.ViewModels.EntitiesVMWrappers;
 
     /// <summary>
@@ -24,7 +26,22 @@ namespace Telnorex.Commons
                 case null:
                     return default(TDest);
                 case List<AdviceCategoryEntity> adviceCategories:
-                    return (TDest)(object)adviceCategories.Map();
+                    return (TDest)(object)adviceCategories.Select(category => new AdviceCategory
+                    {
+                        CategoryName = category.CategoryName,
+                        Advices = category.Advices.Select(Map<AdviceEntity, Advice>).ToList()
+                    }).ToList();
+                case AdviceEntity advice:
+                    return (TDest)(object)new Advice
+                    {
+                        Id = advice.Id,
+                        Title = advice.Title,
+                        Description = advice.Description,
+                        ThumbnailUrl = advice.ThumbnailUrl,
+                        Url = advice.Url,
+                        Type = advice.Type,
+                        Duration = advice.Duration
+                    };
                 case NotificationEntity notification:
                     // IsDisabled is set last: its setter saves the wrapper, so every other member
                     // must already hold the stored value.

@@ -19,14 +19,6 @@ namespace Telnorex.Models
         public string token { get; set; }
     }
 
-    /// <summary>
-    /// Names of the consumption sources; "none" stands for no source.
-    /// </summary>
-    public class SourceAggregated
-    {
-        public List<string> Sources { get; set; }
-    }
-
     public class SavingsRootObject
     {
     }
@@ -57,8 +49,6 @@ namespace Telnorex.Models
     public class Notification
     {
         public string Message { get; set; }
-
-        public Enums.MessageCategory Category { get; set; }
 
         /// <summary>
         /// Intrusion level from 1 to 3; shown only when the user's level is at least this.

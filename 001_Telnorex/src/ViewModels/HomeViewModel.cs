@@ -370,17 +370,7 @@ namespace Telnorex.ViewModels
             if (adviceEntity == null)
                 return;
 
-            var advice = new Advice
-            {
-                Id = adviceEntity.Id,
-                Title = adviceEntity.Title,
-                Description = adviceEntity.Description,
-                Type = adviceEntity.Type,
-                Duration = adviceEntity.Duration,
-                ThumbnailUrl = adviceEntity.ThumbnailUrl,
-                Url = adviceEntity.Url
-            };
-            GoToSpecificPage(new AdvicesPage(advice));
+            GoToSpecificPage(new AdvicesPage(MapperSingleton.Instance.Map<AdviceEntity, Advice>(adviceEntity)));
         }
 
         #endregion

@@ -3,7 +3,6 @@ using Telnorex.Commons;
 using Telnorex.DataAccess.Databases.Entities;
 using Telnorex.Interfaces;
 using Telnorex.Models;
-using Telnorex.Models.Enums;
 using Telnorex.Services;
 using Plugin.FirebasePushNotification.Abstractions;
 using Xamarin.Forms;
@@ -17,8 +16,8 @@ namespace Telnorex.Droid.Services
     public class NotificationService : INotificationService
     {
         /// <summary>
-        /// Keys of the message: "body" (text), and optionally "level" (1 to 3, default 1),
-        /// "category" (Event or Action) and "idAdvice" (the advice it opens).
+        /// Keys of the message: "body" (text), and optionally "level" (1 to 3, default 1) and
+        /// "idAdvice" (the advice it opens).
         /// </summary>
         public Notification CreateNotification(FirebasePushNotificationDataEventArgs message)
         {
@@ -26,7 +25,6 @@ namespace Telnorex.Droid.Services
             {
                 Message = GetValue(message, "body"),
                 Level = int.TryParse(GetValue(message, "level"), out var level) ? level : 1,
-                Category = Enum.TryParse(GetValue(message, "category"), true, out MessageCategory category) ? category : MessageCategory.Event,
                 IdAdvice = int.TryParse(GetValue(message, "idAdvice"), out var idAdvice) ? idAdvice : 0,
                 Timestamp = DateTime.Now
             };

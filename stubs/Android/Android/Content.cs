@@ -21,8 +21,6 @@ namespace Android.Content
 
         public virtual Resources Resources => Resources.System;
 
-        public virtual Context ApplicationContext => Application.Context;
-
         public ComponentName StartService(Intent service)
         {
             var type = service.ComponentType ?? FindServiceFor(service.Action);

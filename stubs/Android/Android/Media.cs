@@ -119,7 +119,7 @@ namespace Android.Media
                 Looper.MainLooper.Post(() =>
                 {
                     if (generation == _generation && _state == State.Started)
-                        Info?.Invoke(this, new InfoEventArgs(MediaInfo.VideoRenderingStart, 0));
+                        Info?.Invoke(this, new InfoEventArgs(MediaInfo.VideoRenderingStart));
                 });
             }
         }
@@ -218,15 +218,12 @@ namespace Android.Media
 
         public class InfoEventArgs : EventArgs
         {
-            public InfoEventArgs(MediaInfo what, int extra)
+            public InfoEventArgs(MediaInfo what)
             {
                 What = what;
-                Extra = extra;
             }
 
             public MediaInfo What { get; }
-
-            public int Extra { get; }
         }
 
         /// <summary>

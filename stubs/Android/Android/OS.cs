@@ -65,11 +65,6 @@ namespace Android.OS
 
         public bool IsCurrentThread => Thread.CurrentThread == _thread;
 
-        /// <summary>
-        /// Exceptions thrown by work run on this looper, oldest first.
-        /// </summary>
-        public ConcurrentQueue<Exception> Crashes { get; } = new ConcurrentQueue<Exception>();
-
         public void Post(Action action)
         {
             Interlocked.Increment(ref _pending);
@@ -168,7 +163,6 @@ namespace Android.OS
             }
             catch (Exception e)
             {
-                Crashes.Enqueue(e);
                 Console.Error.WriteLine("E/AndroidRuntime: FATAL EXCEPTION: main");
                 Console.Error.WriteLine(e);
             }

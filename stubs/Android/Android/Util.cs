@@ -12,8 +12,6 @@ namespace Android.Util
 
         public static int Info(string tag, string msg) => Write("I", tag, msg);
 
-        public static int Warn(string tag, string msg) => Write("W", tag, msg);
-
         public static int Error(string tag, string msg) => Write("E", tag, msg);
 
         private static int Write(string level, string tag, string msg)
@@ -34,9 +32,5 @@ namespace Android.Util
         public int HeightPixels { get; set; }
 
         public float Density { get; set; }
-
-        public float ScaledDensity => Density;
-
-        public int DensityDpi => (int)(Density * 160);
     }
 }

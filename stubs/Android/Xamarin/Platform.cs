@@ -93,8 +93,6 @@ namespace Xamarin.Forms.Platform.Android
 
         AView IVisualElementRenderer.View => this;
 
-        public event EventHandler<ElementChangedEventArgs<TView>> ElementChanged;
-
         public void SetElement(VisualElement element)
         {
             var oldElement = Element;
@@ -113,7 +111,6 @@ namespace Xamarin.Forms.Platform.Android
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e)
         {
-            ElementChanged?.Invoke(this, e);
         }
 
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
