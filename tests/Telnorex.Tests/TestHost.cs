@@ -1,11 +1,14 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Android.Content;
 using Android.OS;
 using AndroidDevice;
 using Rg.Plugins.Popup.Services;
+using Telnorex.Commons;
 using Xamarin.Forms;
 using Xunit;
 
@@ -101,13 +104,24 @@ namespace Telnorex.Tests
         public string Execute(string command) => Device.Execute(command);
 
         /// <summary>
-        /// Ends the app as the end of its process would: its services stop and its popups close
-        /// (its timers stop at the next launch's Forms.Init).
+        /// Ends the app as the end of its process would: its services stop, a sync under way ends,
+        /// its popups close (its timers stop at the next launch's Forms.Init).
         /// </summary>
         public void Dispose()
         {
             foreach (var service in Context.GetRunningServices())
                 Android.App.Application.Context.StopService(new Intent(Android.App.Application.Context, service.GetType()));
+            // A sync under way goes on after its service stops (GetAllData is not awaited): let it
+            // end while the test's server still answers, then clear its flags as a process end would.
+            var quiet = Stopwatch.StartNew();
+            var limit = Stopwatch.StartNew();
+            while (quiet.ElapsedMilliseconds < 1000 && limit.ElapsedMilliseconds < 30000)
+            {
+                if (Constants.IsServiceInstantaneousRunning || Constants.IsServiceAggregatedRunning || Constants.IsServiceAdvicesRunning)
+                    quiet.Restart();
+                Thread.Sleep(50);
+            }
+            Constants.IsServiceInstantaneousRunning = Constants.IsServiceAggregatedRunning = Constants.IsServiceAdvicesRunning = false;
             Looper.MainLooper.Send(() =>
             {
                 while (PopupNavigation.Instance.PopupStack.Count > 0)
