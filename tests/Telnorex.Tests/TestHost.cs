@@ -115,7 +115,7 @@ namespace Telnorex.Tests
             // end while the test's server still answers, then clear its flags as a process end would.
             var quiet = Stopwatch.StartNew();
             var limit = Stopwatch.StartNew();
-            while (quiet.ElapsedMilliseconds < 1000 && limit.ElapsedMilliseconds < 30000)
+            while (quiet.ElapsedMilliseconds < 1000 && limit.ElapsedMilliseconds < 10000)
             {
                 if (Constants.IsServiceInstantaneousRunning || Constants.IsServiceAggregatedRunning || Constants.IsServiceAdvicesRunning)
                     quiet.Restart();
