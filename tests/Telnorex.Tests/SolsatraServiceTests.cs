@@ -203,7 +203,9 @@ namespace Telnorex.Tests
         static LocalBuilding()
         {
             var home = Path.Combine(Path.GetTempPath(), "telnorex-f-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
+            // With the app's own folder (~/Documents) as the device makes it: once an app has
+            // started, its SqLiteConn keeps the database there.
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", home);
             try
             {
