@@ -136,9 +136,9 @@ namespace Telnorex.Tests
             await LocalBuilding.Until(() => states.PresenceValue != null, 30);
             states.StopDataLoop();
 
-            // Both texts add one to each side of the count, as written.
-            Assert.Equal("6/10", states.LightsValue);
-            Assert.Equal("3/5", states.ShuttersValue);
+            // Lights on over lights, shutters closed over shutters: the same figures as Home.
+            Assert.Equal("3/5", states.LightsValue);
+            Assert.Equal("2/4", states.ShuttersValue);
             Assert.Equal("Pièce à vivre", states.MainRoomInfoText);
             Assert.Equal(Math.Round(21.46, 1).ToString(), states.MainRoomValue);
             Assert.Contains(states.Rooms, r => r.RoomName == "Chambre 1" && r.Temperature == Math.Round(19.82, 1).ToString());

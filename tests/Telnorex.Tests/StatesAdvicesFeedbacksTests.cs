@@ -42,7 +42,8 @@ namespace Telnorex.Tests
                 Assert.Contains("Dernière mise à jour", screen);
 
                 server.Replace("\"temperature\": 21.46", "\"temperature\": 23.04");
-                await Until(() => host.ScreenText.Contains(Math.Round(23.04, 1).ToString()), 20);
+                server.Replace("\"room\": \"bedroom1\", \"state\": \"off\"", "\"room\": \"bedroom1\", \"state\": \"on\"");
+                await Until(() => host.ScreenText.Contains(Math.Round(23.04, 1).ToString()) && host.ScreenText.Contains("4/5"), 20);
 
                 host.Execute("back");
                 server.Replace("\"temperature\": 23.04", "\"temperature\": 25.04");

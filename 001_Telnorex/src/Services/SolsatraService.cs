@@ -208,7 +208,7 @@ namespace Telnorex.Services
                 // the text is built from the number of appliances whose state is exactly "on" and
                 // the list length. Any failure, including an empty objects array, also returns the
                 // default.
-                var value = (instant.data.objects[0].appliances == null || instant.data.objects[0].appliances.Count == 0) ? DefaultValueLightsAndShutters : $"{instant.data.objects[0].appliances.Count(x => x.state == "on") + 1}/{instant.data.objects[0].appliances.Count + 1}";
+                var value = (instant.data.objects[0].appliances == null || instant.data.objects[0].appliances.Count == 0) ? DefaultValueLightsAndShutters : $"{instant.data.objects[0].appliances.Count(x => x.state == "on")}/{instant.data.objects[0].appliances.Count}";
                 return value;
             }
             catch (Exception ex)
@@ -242,9 +242,9 @@ namespace Telnorex.Services
                         // can take Count without a null check. Only rooms that hold at least one
                         // appliance are kept.
                         instant.data.objects[0].rooms = instant.data.objects[0].rooms == null ? new List<Room>() : instant.data.objects[0].rooms.Where(x => x.appliances != null && x.appliances.Any()).ToList();
-                        // Only lighting ("LIG") and shutter ("SHU") appliances are kept. Every
-                        // other type is dropped before the caller counts states.
-                        instant.data.objects[0].appliances = instant.data.objects[0].appliances == null ? new List<Appliance>() : instant.data.objects[0].appliances.Where(x => x.appliance_type_uid == "LIG" || x.appliance_type_uid == "SHU").ToList();
+                        // Only lighting ("LIG") appliances are kept. Every other type is dropped
+                        // before the caller counts states.
+                        instant.data.objects[0].appliances = instant.data.objects[0].appliances == null ? new List<Appliance>() : instant.data.objects[0].appliances.Where(x => x.appliance_type_uid == "LIG").ToList();
                         return instant;
                     }
                 }
@@ -262,7 +262,7 @@ namespace Telnorex.Services
             try
             {
                 var instant = await GetShutters();
-                var value = (instant.data.objects[0].appliances == null || instant.data.objects[0].appliances.Count == 0) ? DefaultValueLightsAndShutters : $"{instant.data.objects[0].appliances.Count(x => x.state == "on") + 1}/{instant.data.objects[0].appliances.Count + 1}";
+                var value = (instant.data.objects[0].appliances == null || instant.data.objects[0].appliances.Count == 0) ? DefaultValueLightsAndShutters : $"{instant.data.objects[0].appliances.Count(x => x.state == "on")}/{instant.data.objects[0].appliances.Count}";
                 return value;
             }
             catch (Exception ex)
