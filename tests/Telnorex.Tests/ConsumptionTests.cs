@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Telnorex.Commons;
 using Telnorex.CustomControls;
 using Telnorex.DataAccess.Databases;
@@ -105,6 +107,29 @@ namespace Telnorex.Tests
             Assert.Equal(today.ToString("dddd").FirstCharToUpper(), vm.SelectedPeriode);
             Assert.Equal(percent, vm.PerformancePourcentagePeriodePassee);
             Assert.Contains($"[\"{today:dddd}\",{current},{previous},{current}, \"color: #dc3912\" ]", _pages["HybridWebViewCombo"]);
+        }
+
+        /// <summary>
+        /// After the consumption download, each details chart reads its own slot once: this
+        /// month's year bar is the month donut's figure, and the month chart has one bar per week
+        /// start (Monday) of the last 35 days.
+        /// </summary>
+        [Fact]
+        public async Task DetailsChartsShowTheDownloadedSlotOfTheirPeriod()
+        {
+            LocalBuilding.Use(LocalBuilding.Server);
+            Assert.True(await new SolsatraService().Login());
+            new DatabaseAccess<SourceEntity>().DeleteAllItems();
+            new DatabaseAccess<IntervalEntity>().DeleteAllItems();
+            Settings.DateTimeDownloadAggregated = DateTime.MinValue;
+            await new SolsatraService().GetConsumptionData();
+            var heating = new SolsatraService().GetSavedDonutMonthAggregate().Single(e => e.Name == "power_heating").Total;
+
+            var vm = new ConsumptionDetailsViewModel(null, new MyHybridWebView(), "ComboChart", "Chauffage");
+            vm.Initialize();
+            Assert.Matches($"\\[\"{DateTime.Now:MMMM}\",[^,]+,[^,]+,{heating.ToString().Replace(",", ".")}, \"color: #", _pages["HybridWebViewCombo"]);
+            vm.SelectedPeriodCommand.Execute("1");
+            Assert.Equal(5, Regex.Matches(_pages["HybridWebViewCombo"], ", \"color: #").Count);
         }
 
         [Fact]

@@ -882,11 +882,12 @@ namespace Telnorex.Services
                 foreach (var item in sources)
                 {
                     // Sources named "caldabex" are never queried. Only the one source equal to the
-                    // parameter is processed, so each call sends requests only for that source's
-                    // intervals.
+                    // parameter is processed, and only its monthly interval, the one whose rows the
+                    // year chart reads (the month writers take the weekly one, the week writers the
+                    // daily one).
                     if (item.Name == "caldabex") continue;
                     if (item.Name != source) continue;
-                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name))
+                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name).Where(i => i.Name == "month"))
                     {
                         var response =
                            await _client.GetAsync(
@@ -943,7 +944,7 @@ namespace Telnorex.Services
                 {
                     if (item.Name == "caldabex") continue;
                     if (item.Name != source) continue;
-                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name))
+                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name).Where(i => i.Name == "week"))
                     {
                         var response =
                             await _client.GetAsync(
@@ -998,7 +999,7 @@ namespace Telnorex.Services
                 {
                     if (item.Name == "caldabex") continue;
                     if (item.Name != source) continue;
-                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name))
+                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name).Where(i => i.Name == "day"))
                     {
                         var response =
                             await _client.GetAsync(
@@ -1062,7 +1063,7 @@ namespace Telnorex.Services
                     // start with data_consommation_voisins_, and the mapping returns those
                     // unchanged, so the comparison still matches.
                     if (item.Name != SourceNameToBuildingSourceName(source)) continue;
-                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name))
+                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name).Where(i => i.Name == "month"))
                     {
                         var response =
                             await _client.GetAsync(
@@ -1122,7 +1123,7 @@ namespace Telnorex.Services
                 {
                     if (item.Name == "caldabex") continue;
                     if (item.Name != SourceNameToBuildingSourceName(source)) continue;
-                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name))
+                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name).Where(i => i.Name == "week"))
                     {
                         var response =
                             await _client.GetAsync(
@@ -1183,7 +1184,7 @@ namespace Telnorex.Services
                 {
                     if (item.Name == "caldabex") continue;
                     if (item.Name != SourceNameToBuildingSourceName(source)) continue;
-                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name))
+                    foreach (var interval in _databaseManagerService.GetIntervalBySource(item.Name).Where(i => i.Name == "day"))
                     {
                         var response =
                             await _client.GetAsync(
