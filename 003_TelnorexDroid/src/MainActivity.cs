@@ -50,6 +50,12 @@ namespace Telnorex.Droid
             LoadApplication(new App());
         }
 
+        // The popups on screen take the back key first, as Rg.Plugins.Popup asks of its host.
+        public override void OnBackPressed()
+        {
+            Rg.Plugins.Popup.Popup.SendBackPressed(base.OnBackPressed);
+        }
+
         private static void OnNotificationReceived(object sender, FirebasePushNotificationDataEventArgs e)
         {
             DependencyService.Get<INotificationService>().CreateNotification(e);

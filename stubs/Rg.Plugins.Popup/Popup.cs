@@ -1,9 +1,38 @@
 // Stand-in for the Rg.Plugins.Popup package, which no registry serves: a stack of popup pages shown over the current page.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup
+{
+    /// <summary>
+    /// The platform side of the popups: the activity hands the back key here first.
+    /// </summary>
+    public static class Popup
+    {
+        /// <summary>
+        /// With a popup on screen, the back key is the top popup's: it closes unless its
+        /// OnBackButtonPressed keeps it, and true is returned. With none, the usual back
+        /// (<paramref name="backPressedHandler"/>) runs and false is returned.
+        /// </summary>
+        public static bool SendBackPressed(Action backPressedHandler = null)
+        {
+            var top = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            if (top == null)
+            {
+                backPressedHandler?.Invoke();
+                return false;
+            }
+            if (!top.SendBackButtonPressed())
+                PopupNavigation.Instance.PopAsync();
+            return true;
+        }
+    }
+}
 
 namespace Rg.Plugins.Popup.Pages
 {
@@ -12,6 +41,10 @@ namespace Rg.Plugins.Popup.Pages
     /// </summary>
     public class PopupPage : ContentPage
     {
+        /// <summary>
+        /// False: the back key closes the popup, unless a popup page says otherwise.
+        /// </summary>
+        protected override bool OnBackButtonPressed() => false;
     }
 }
 

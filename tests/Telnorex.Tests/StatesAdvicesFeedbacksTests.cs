@@ -71,7 +71,7 @@ namespace Telnorex.Tests
 
         /// <summary>
         /// Fresh advices are shown at once; stale ones keep the spinner until the download is done.
-        /// A tap on a tile opens its preview and the cross closes it.
+        /// A tap on a tile opens its preview; the cross or the back key closes it.
         /// </summary>
         [Theory]
         [InlineData(Tablet, false)]
@@ -108,7 +108,14 @@ namespace Telnorex.Tests
 
                 Assert.Equal("", host.Execute("tap CloseCross"));
                 Assert.DoesNotContain(popup, PopupNavigation.Instance.PopupStack);
+
+                // The back key closes the preview first, then leaves the page.
+                host.Execute("tap Baissez d'un degré");
                 host.Execute("back");
+                Assert.Empty(PopupNavigation.Instance.PopupStack);
+                Assert.Contains("Baissez d'un degré", host.ScreenText);
+                host.Execute("back");
+                Assert.DoesNotContain("Baissez d'un degré", host.ScreenText);
             }
         }
 
