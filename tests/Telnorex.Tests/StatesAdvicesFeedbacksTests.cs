@@ -71,7 +71,7 @@ namespace Telnorex.Tests
 
         /// <summary>
         /// Fresh advices are shown at once; stale ones keep the spinner until the download is done.
-        /// A tap on a tile opens its preview; the cross or the back key closes it.
+        /// A tap on a tile opens its preview; the cross or the back key closes it. A pull refreshes.
         /// </summary>
         [Theory]
         [InlineData(Tablet, false)]
@@ -114,8 +114,17 @@ namespace Telnorex.Tests
                 host.Execute("back");
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
                 Assert.Contains("Baissez d'un degré", host.ScreenText);
+
+                // A pull on the list brings in a category added on the server.
+                server.Replace("{ \"category\": \"3 Eau chaude\"", "{ \"category\": \"4 Cuisine\", \"advices\": [ { \"id\": 6, \"title\": \"Couvrez vos casseroles\", \"type\": \"link\", \"media\": \"c.html\", \"image\": \"c.png\" } ] }, { \"category\": \"3 Eau chaude\"");
+                Assert.Equal("", host.Execute("pull Baissez d'un degré"));
+                Assert.Contains("4 Cuisine", host.ScreenText);
+                Assert.Contains("Couvrez vos casseroles", host.ScreenText);
+                Assert.DoesNotContain("(actualisation…)", host.ScreenText);
+
                 host.Execute("back");
                 Assert.DoesNotContain("Baissez d'un degré", host.ScreenText);
+                Assert.Equal("rien à tirer à l'écran", host.Execute("pull"));
             }
         }
 

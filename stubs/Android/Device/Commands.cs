@@ -1,4 +1,4 @@
-// The device's typed commands (tap, type, pick, back, rotate, js, push, wait, show), run on the main looper as touches and keys would be.
+// The device's typed commands (tap, type, pick, pull, back, rotate, js, push, wait, show), run on the main looper as touches and keys would be.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -7,6 +7,7 @@ using System.Threading;
 using Android.App;
 using Android.OS;
 using Plugin.FirebasePushNotification;
+using Refractored.XamForms.PullToRefresh;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -41,6 +42,12 @@ namespace AndroidDevice
                     return Looper.MainLooper.Send(() => Type(rest));
                 case "pick":
                     return Looper.MainLooper.Send(() => Pick(rest));
+                case "pull":
+                    var pulled = Looper.MainLooper.Send(() => Pull(rest));
+                    // The screen is printed once the list's spinner is gone, as the user waits for it.
+                    for (var end = DateTime.Now + Device.MaxSettle; DateTime.Now < end && Looper.MainLooper.Send(Refreshing);)
+                        Thread.Sleep(100);
+                    return pulled;
                 case "js":
                     return Looper.MainLooper.Send(() => Js(rest));
                 case "push":
@@ -176,6 +183,36 @@ namespace AndroidDevice
             picker.SelectedIndex = index;
             return "";
         }
+
+        /// <summary>
+        /// The pull-down on the pull-to-refresh layout that holds the target, or on the only one on
+        /// screen when no target is given; the layout takes it as IsRefreshing set to true.
+        /// </summary>
+        public static string Pull(string target)
+        {
+            var reachable = Reachable().ToList();
+            var layouts = reachable.Select(i => i.Element).OfType<PullToRefreshLayout>().ToList();
+            if (layouts.Count == 0)
+                return "rien à tirer à l'écran";
+            PullToRefreshLayout layout = null;
+            if (target.Length == 0)
+            {
+                if (layouts.Count > 1)
+                    return "usage: pull <texte ou x:Name>";
+                layout = layouts[0];
+            }
+            else
+            {
+                for (Element element = Find(reachable, Unquote(target))?.Element; element != null && layout == null; element = element.Parent)
+                    layout = element as PullToRefreshLayout;
+                if (layout == null)
+                    return $"rien à tirer: {target}";
+            }
+            layout.IsRefreshing = true;
+            return "";
+        }
+
+        private static bool Refreshing() => Reachable().Any(i => i.Element is PullToRefreshLayout layout && layout.IsRefreshing);
 
         public static string Js(string data)
         {

@@ -11,7 +11,7 @@ namespace AndroidDevice
     {
         private const string Usage =
             "usage: Telnorex.Device [--model <name>] [--size <W>x<H>] [--density <d>] [--notch]\n" +
-            "commands: show | tap <text or x:Name> | type <placeholder or x:Name> <text> | pick <picker> <item> |\n" +
+            "commands: show | tap <text or x:Name> | type <placeholder or x:Name> <text> | pick <picker> <item> | pull [text or x:Name] |\n" +
             "          back | rotate | js <data> | push [key=value …] <message> | wait <seconds> | quit";
 
         public static int Main(string[] args)

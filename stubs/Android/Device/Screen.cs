@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using Refractored.XamForms.PullToRefresh;
 using Rg.Plugins.Popup.Services;
 using SlideOverKit;
 using Xamarin.Forms;
@@ -232,6 +233,10 @@ namespace AndroidDevice
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
                         item.Line = "(chargement…)";
+                    break;
+                case PullToRefreshLayout pull:
+                    if (pull.IsRefreshing)
+                        item.Line = "(actualisation…)";
                     break;
                 case ProgressBar progress:
                     item.Line = $"Progression{label}: {progress.Progress:P0}";
