@@ -45,6 +45,8 @@ namespace Telnorex.Commons
 
         public static bool IsServiceAggregatedRunning { get; set; }
 
+        public static bool IsServiceAggregatedDetailsRunning { get; set; }
+
         public static bool IsServiceAdvicesRunning { get; set; }
 
         #endregion
@@ -105,6 +107,17 @@ namespace Telnorex.Commons
         public static readonly IEnumerable<string> HousingInstantaneousTypes = new List<string>
         {
             "housing"
+        };
+
+        /// <summary>
+        /// Building sources the household sources are compared with.
+        /// </summary>
+        public static readonly IEnumerable<string> ConsumptionNeighbourSources = new List<string>
+        {
+            "data_consommation_voisins_lighting", "data_consommation_voisins_common",
+            "data_consommation_voisins_heating", "data_consommation_voisins_hotwater",
+            "data_consommation_voisins_slots_livingroom", "data_consommation_voisins_slots_kitchen",
+            "data_consommation_voisins_slots_others"
         };
 
         #endregion

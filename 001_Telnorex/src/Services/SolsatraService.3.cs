@@ -70,6 +70,90 @@ namespace Telnorex.Services
 			}
 		}
 
+		public async Task<SavingsRootObject> GetSavingsFromSolsatraService()
+		{
+			SavingsRootObject savingsRootObject;
+			await CheckConnection();
+			if (Constants.LoginToken != null)
+			{
+				var url = SolsatraServerUri + "api/v1/data/instantaneous/savings";
+				var response = await _client.GetAsync(url);
+				response.EnsureSuccessStatusCode();
+				try
+				{
+					using (var stream = await response.Content.ReadAsStreamAsync())
+					using (var sr = new StreamReader(stream))
+					using (var reader = new JsonTextReader(sr))
+					{
+						savingsRootObject = _serializer.Deserialize<SavingsRootObject>(reader);
+					}
+				}
+				catch (Exception exception)
+				{
+					DependencyService.Get<ILogService>().WriteLog(exception.ToString());
+					return null;
+				}
+			}
+			else
+			{
+				// No token means no request is sent, and callers get null just as they do on a
+				// failed read.
+				return null;
+			}
+			return savingsRootObject;
+		}
+
+		public async Task<string> GetDeletedAppliances()
+		{
+			try
+			{
+				var lightsOld = (await GetInstantByType("light"))?.Instantaneous.Results;
+
+				if (lightsOld != null && lightsOld?.Count > 0)
+				{
+					// The variable says "off" but the filter counts lights whose value is "on";
+					// e.g. 3 of 5 lights on gives "3/5". Exact, case-sensitive match with no
+					// trimming, unlike the shutter count.
+					var countLightsOff = lightsOld.Where(l => l.Value == "on").ToList().Count;
+					var countLights = lightsOld.Count;
+
+					return countLightsOff + "/" + countLights;
+				}
+				return DefaultValueLightsAndShutters;
+			}
+			catch (Exception e)
+			{
+				DependencyService.Get<ILogService>().WriteLog(e.ToString());
+				// Failures give "0/0", while an empty or missing result gives
+				// DefaultValueLightsAndShutters, so callers can tell the two cases apart.
+				return 0 + "/" + 0;
+			}
+		}
+
+		public async Task<string> GetDeletedShutter()
+		{
+			try
+			{
+				var shuttersOld = (await GetInstantByType("shutter"))?.Instantaneous.Results;
+
+				if (shuttersOld != null && shuttersOld?.Count > 0)
+				{
+					// Values are trimmed before comparing, so " closed " counts, but a null value
+					// throws and lands in the catch, giving "0/0".
+					var countShuttersClosed = shuttersOld.Where(l => l.Value.Trim() == "closed").ToList().Count;
+					var countShutters = shuttersOld.Count;
+
+					return countShuttersClosed + "/" + countShutters;
+				}
+				return DefaultValueLightsAndShutters;
+			}
+			catch (Exception e)
+			{
+				DependencyService.Get<ILogService>().WriteLog(e.ToString());
+				return 0 + "/" + 0;
+			}
+		}
+
 		public async Task<InstantRootObject> GetInstantByType(string type)
 		{
 			try
