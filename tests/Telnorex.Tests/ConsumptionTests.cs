@@ -110,7 +110,7 @@ namespace Telnorex.Tests
         }
 
         /// <summary>
-        /// After the consumption download, each details chart reads its own slot once: this
+        /// After the consumption downloads, each details chart reads its own slot once: this
         /// month's year bar is the month donut's figure, and the month chart has one bar per week
         /// start (Monday) of the last 35 days.
         /// </summary>
@@ -119,10 +119,12 @@ namespace Telnorex.Tests
         {
             LocalBuilding.Use(LocalBuilding.Server);
             Assert.True(await new SolsatraService().Login());
-            new DatabaseAccess<SourceEntity>().DeleteAllItems();
-            new DatabaseAccess<IntervalEntity>().DeleteAllItems();
-            Settings.DateTimeDownloadAggregated = DateTime.MinValue;
-            await new SolsatraService().GetConsumptionData();
+            // A day-old download rebuilds the sources and their slots, so a second one doubles nothing.
+            for (var download = 0; download < 2; download++)
+            {
+                Settings.DateTimeDownloadAggregated = DateTime.MinValue;
+                await new SolsatraService().GetConsumptionData();
+            }
             var heating = new SolsatraService().GetSavedDonutMonthAggregate().Single(e => e.Name == "power_heating").Total;
 
             var vm = new ConsumptionDetailsViewModel(null, new MyHybridWebView(), "ComboChart", "Chauffage");

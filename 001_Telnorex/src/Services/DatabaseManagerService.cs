@@ -141,6 +141,8 @@ namespace Telnorex.Services
 
         public void AddInterval(IntervalEntity interval) => _intervalBusiness.InsertItem(interval);
 
+        public void DeleteAllIntervals() => _intervalBusiness.DeleteAllItems();
+
         /// <summary>
         /// The aggregation slots stored for one source, matched on the exact source name.
         /// </summary>

@@ -512,8 +512,8 @@ namespace Telnorex.Services
                             {
                                 foreach (var item in source.sources)
                                 {
-                                    // One source row is added per entry on every refresh. Whether
-                                    // repeats are merged depends on the database service.
+                                    // One source row is added per entry; GetConsumptionData clears
+                                    // the sources and intervals before a refresh.
                                     _databaseManagerService.AddSources(new List<SourceEntity> { new SourceEntity { Name = item.source_name } });
                                     foreach (var interval in item.stats)
                                     {
@@ -654,6 +654,8 @@ namespace Telnorex.Services
             // step.
             if (AreAggregatedDataNotRefreshed())
             {
+                _databaseManagerService.DeleteAllSources();
+                _databaseManagerService.DeleteAllIntervals();
                 if (Enviroment.Debug != null) await GetSources();
             }
             // Donut data needs no stored sources. It is requested for the household consumption
