@@ -107,6 +107,10 @@ namespace Telnorex.Tests
             Assert.Equal(today.ToString("dddd").FirstCharToUpper(), vm.SelectedPeriode);
             Assert.Equal(percent, vm.PerformancePourcentagePeriodePassee);
             Assert.Contains($"[\"{today:dddd}\",{current},{previous},{current}, \"color: #dc3912\" ]", _pages["HybridWebViewCombo"]);
+
+            // In €, the neighbours' heating bar is priced at the urban tariff (0.1), as the household's.
+            vm.ConvertKwhEuroCommand.Execute("1");
+            Assert.Contains($"[\"{today:dddd}\",{current / 10},{previous / 10},{current / 10}, \"color: #dc3912\" ]", _pages["HybridWebViewCombo"]);
         }
 
         /// <summary>

@@ -255,7 +255,7 @@ namespace Telnorex.ViewModels
 
 			foreach (var entity in _comboYearBuilding)
 			{
-				if (entity.Name == "power_heating" || entity.Name == "power_hotwater")
+				if (entity.Name == "data_consommation_voisins_heating" || entity.Name == "data_consommation_voisins_hotwater")
 				{
 					entity.Total = Math.Round(entity.Total * urbanPrice, 2);
 					entity.Value = Math.Round(entity.Value * urbanPrice, 2);
@@ -269,7 +269,7 @@ namespace Telnorex.ViewModels
 
 			foreach (var entity in _comboMonthBuilding)
 			{
-				if (entity.Name == "power_heating" || entity.Name == "power_hotwater")
+				if (entity.Name == "data_consommation_voisins_heating" || entity.Name == "data_consommation_voisins_hotwater")
 				{
 					entity.Total = Math.Round(entity.Total * urbanPrice, 2);
 					entity.Value = Math.Round(entity.Value * urbanPrice, 2);
@@ -283,7 +283,7 @@ namespace Telnorex.ViewModels
 
 			foreach (var entity in _comboWeekBuilding)
 			{
-				if (entity.Name == "power_heating" || entity.Name == "power_hotwater")
+				if (entity.Name == "data_consommation_voisins_heating" || entity.Name == "data_consommation_voisins_hotwater")
 				{
 					entity.Total = Math.Round(entity.Total * urbanPrice, 2);
 					entity.Value = Math.Round(entity.Value * urbanPrice, 2);
