@@ -30,7 +30,8 @@ namespace Telnorex.Server
         /// One instant answer for a type: <c>all</c> (light and shutter states), <c>light</c>,
         /// <c>shutter</c>, <c>temperature</c> (one result per room), <c>presence</c>, the per-appliance
         /// types (<c>consommation</c>, <c>bonus</c>, <c>carbon_footprint</c>, <c>building</c>,
-        /// <c>housing</c>) and any sensor key of the data file. Any other type gives empty results.
+        /// <c>housing</c>), the sensors computed from the readings (see <see cref="ComputedSensor"/>)
+        /// and any sensor key of the data file. Any other type gives empty results.
         /// </summary>
         public static object Instants(ServerData data, Readings readings, string type)
         {
@@ -76,6 +77,15 @@ namespace Telnorex.Server
                     break;
                 case "housing":
                     results.AddRange(rooms.Where(r => r.Temperature.HasValue).Select(r => Result("housing_" + r.Name, r.Name, Num(r.Temperature.Value), "°C")));
+                    break;
+                case "data_consommation_plusforteconsommation_annee":
+                case "data_consommation_plusforteconsommation_mois":
+                case "data_consommation_plusforteconsommation_sem":
+                case "data_comparaisonvoisinsannee":
+                case "data_comparaisonvoisinsmois":
+                case "data_comparaisonvoisinssemaine":
+                    var computed = ComputedSensor(data, readings, type.ToLowerInvariant(), now);
+                    if (computed != null) results.Add(Result(type, string.Empty, computed, type.Contains("comparaison") ? "%" : null));
                     break;
                 default:
                     var sensor = data.Sensors?.FirstOrDefault(s => string.Equals(s.Key, type, StringComparison.OrdinalIgnoreCase));
@@ -238,32 +248,7 @@ namespace Telnorex.Server
         /// </summary>
         public static object Donut(ServerData data, Readings readings, string source, string kind, string period)
         {
-            DateTime from, to;
-            switch (kind.ToLowerInvariant())
-            {
-                case "yeardonut":
-                    if (!int.TryParse(period, NumberStyles.None, CultureInfo.InvariantCulture, out var year) || year < 1 || year > 9998) return null;
-                    from = new DateTime(year, 1, 1);
-                    to = from.AddYears(1);
-                    break;
-                case "monthdonut":
-                    if (!DateTime.TryParseExact(period, new[] { "yyyy_MM", "yyyy-MM", "yyyy_M" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out from)) return null;
-                    to = from.AddMonths(1);
-                    break;
-                case "weekdonut":
-                    var parts = period.Split(new[] { "-w", "-W" }, StringSplitOptions.None);
-                    if (parts.Length != 2 || !int.TryParse(parts[0], out var weekYear) || !int.TryParse(parts[1], out var week) || weekYear < 2 || weekYear > 9998) return null;
-                    var culture = CultureInfo.CurrentCulture;
-                    var days = Enumerable.Range(-7, 380).Select(d => new DateTime(weekYear, 1, 1).AddDays(d))
-                        .Where(d => d.Year == weekYear && culture.Calendar.GetWeekOfYear(d, culture.DateTimeFormat.CalendarWeekRule, culture.DateTimeFormat.FirstDayOfWeek) == week)
-                        .ToList();
-                    if (days.Count == 0) return null;
-                    from = days.Min();
-                    to = days.Max().AddDays(1);
-                    break;
-                default:
-                    return null;
-            }
+            if (!DonutPeriod(kind, period, out var from, out var to)) return null;
 
             var objects = Expand(data, source).Select(s => new
             {
@@ -274,6 +259,64 @@ namespace Telnorex.Server
                 appliance_type = new[] { new { brand_name = s.Label ?? s.Name, brand_label = s.Label ?? s.Name, energy = s.Energy, color = s.Color } }
             }).ToList();
             return new { data = new { objects } };
+        }
+
+        /// <summary>[from, to) of a donut period, or false when the period can't be read.</summary>
+        private static bool DonutPeriod(string kind, string period, out DateTime from, out DateTime to)
+        {
+            from = to = default;
+            switch (kind.ToLowerInvariant())
+            {
+                case "yeardonut":
+                    if (!int.TryParse(period, NumberStyles.None, CultureInfo.InvariantCulture, out var year) || year < 1 || year > 9998) return false;
+                    from = new DateTime(year, 1, 1);
+                    to = from.AddYears(1);
+                    break;
+                case "monthdonut":
+                    if (!DateTime.TryParseExact(period, new[] { "yyyy_MM", "yyyy-MM", "yyyy_M" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out from)) return false;
+                    to = from.AddMonths(1);
+                    break;
+                case "weekdonut":
+                    var parts = period.Split(new[] { "-w", "-W" }, StringSplitOptions.None);
+                    if (parts.Length != 2 || !int.TryParse(parts[0], out var weekYear) || !int.TryParse(parts[1], out var week) || weekYear < 2 || weekYear > 9998) return false;
+                    var culture = CultureInfo.CurrentCulture;
+                    var days = Enumerable.Range(-7, 380).Select(d => new DateTime(weekYear, 1, 1).AddDays(d))
+                        .Where(d => d.Year == weekYear && culture.Calendar.GetWeekOfYear(d, culture.DateTimeFormat.CalendarWeekRule, culture.DateTimeFormat.FirstDayOfWeek) == week)
+                        .ToList();
+                    if (days.Count == 0) return false;
+                    from = days.Min();
+                    to = days.Max().AddDays(1);
+                    break;
+                default:
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The sensors computed from the readings, over the period the app asks its donut for (this
+        /// year, this month, this week). <c>data_consommation_plusforteconsommation_annee|_mois|_sem</c>:
+        /// the label, in lower case, of the household source with the most kWh.
+        /// <c>data_comparaisonvoisinsannee|mois|semaine</c>: (neighbours − household) / neighbours × 100,
+        /// one decimal, positive when the household uses less, capped at 100, 100 when the neighbours
+        /// used nothing (the details page's rule). Null, and no result, without household sources.
+        /// </summary>
+        private static string ComputedSensor(ServerData data, Readings readings, string sensor, DateTime now)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            var week = culture.Calendar.GetWeekOfYear(now, culture.DateTimeFormat.CalendarWeekRule, culture.DateTimeFormat.FirstDayOfWeek);
+            var ok = sensor.EndsWith("annee") ? DonutPeriod("yeardonut", now.Year.ToString(CultureInfo.InvariantCulture), out var from, out var to)
+                : sensor.EndsWith("mois") ? DonutPeriod("monthdonut", now.ToString("yyyy_MM", CultureInfo.InvariantCulture), out from, out to)
+                : DonutPeriod("weekdonut", $"{now.Year}-w{week}", out from, out to);
+            var household = Expand(data, HouseholdConsumption);
+            if (!ok || household.Count == 0) return null;
+            if (sensor.StartsWith("data_consommation_plusforteconsommation"))
+                return (household.OrderByDescending(s => readings.Sum(s.Name, from, to)).First().Label ?? string.Empty).ToLowerInvariant();
+
+            var mine = readings.Sum(household.Select(s => s.Name), from, to);
+            var neighbours = readings.Sum(Expand(data, BuildingConsumption).Select(s => s.Name), from, to);
+            var percent = neighbours == 0 ? 100 : Math.Min(100, Math.Abs(neighbours - mine) / neighbours * 100);
+            return (mine > neighbours ? -percent : percent).ToString("0.0", CultureInfo.InvariantCulture);
         }
 
         /// <summary>

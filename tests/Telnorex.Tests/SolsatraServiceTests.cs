@@ -149,7 +149,7 @@ namespace Telnorex.Tests
         [Fact]
         public async Task EmptyAnswerGivesDefaultTextsAndStoresNothing()
         {
-            using (var server = LocalBuilding.StartEdited(d => { d["appliances"] = new JsonArray(); d["sensors"] = new JsonObject(); }))
+            using (var server = LocalBuilding.StartEdited(d => { d["appliances"] = new JsonArray(); d["sensors"] = new JsonObject(); d["consumption"] = new JsonObject(); }))
             {
                 LocalBuilding.Use(server);
                 var solsatra = new SolsatraService();
