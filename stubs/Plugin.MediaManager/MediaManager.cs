@@ -38,9 +38,19 @@ namespace Plugin.MediaManager.Abstractions
         void ToggleRepeat();
     }
 
+    public interface IMediaQueue
+    {
+        /// <summary>
+        /// Whether playback starts again at the end (switched by ToggleRepeat).
+        /// </summary>
+        bool Repeat { get; }
+    }
+
     public interface IMediaManager
     {
         IPlaybackController PlaybackController { get; }
+
+        IMediaQueue MediaQueue { get; }
 
         MediaPlayerStatus Status { get; }
 
@@ -64,9 +74,14 @@ namespace Plugin.MediaManager
         public static IMediaManager Current { get; } = new MediaManagerImplementation();
     }
 
-    internal class MediaManagerImplementation : IMediaManager, IPlaybackController
+    internal class MediaManagerImplementation : IMediaManager, IPlaybackController, IMediaQueue
     {
         public IPlaybackController PlaybackController
+        {
+            get { return this; }
+        }
+
+        public IMediaQueue MediaQueue
         {
             get { return this; }
         }

@@ -125,19 +125,16 @@ namespace Telnorex.Server
 
         /// <summary>
         /// True when the request carries a token issued here: an access token in Authorization
-        /// ("Bearer …"; every value is looked at, since the app appends rather than replaces) or a
-        /// login token in automation-token.
+        /// ("Bearer …", one credential, as a real server reads it) or a login token in
+        /// automation-token. A header sent with several values is read as one and refused.
         /// </summary>
         private bool IsAuthorized(HttpRequest request)
         {
-            foreach (var value in request.Headers.Authorization.SelectMany(v => (v ?? string.Empty).Split(',')))
-            {
-                var token = value.Trim();
-                if (token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)) token = token.Substring(7).Trim();
-                if (token.Length > 0 && _accessTokens.ContainsKey(token)) return true;
-            }
-            return request.Headers["automation-token"].SelectMany(v => (v ?? string.Empty).Split(','))
-                .Any(v => v.Trim().Length > 0 && _loginTokens.ContainsKey(v.Trim()));
+            var token = request.Headers.Authorization.ToString().Trim();
+            if (token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)) token = token.Substring(7).Trim();
+            if (token.Length > 0 && _accessTokens.ContainsKey(token)) return true;
+            var login = request.Headers["automation-token"].ToString().Trim();
+            return login.Length > 0 && _loginTokens.ContainsKey(login);
         }
 
         private IResult Refused(HttpRequest request)

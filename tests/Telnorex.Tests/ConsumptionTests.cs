@@ -4,12 +4,14 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Android.OS;
 using Telnorex.Commons;
 using Telnorex.CustomControls;
 using Telnorex.DataAccess.Databases;
 using Telnorex.DataAccess.Databases.Entities;
 using Telnorex.Services;
 using Telnorex.ViewModels;
+using Telnorex.Views.Shared;
 using Xamarin.Forms;
 using Xunit;
 
@@ -152,6 +154,23 @@ namespace Telnorex.Tests
             Assert.Equal(before + 1, G2Host.Navigation.NavigationStack.Count);
             var details = Assert.IsType<Telnorex.Views.ConsumptionDetailsPage>(G2Host.Navigation.NavigationStack.Last());
             Assert.Equal("Chauffage", ((ConsumptionDetailsViewModel)details.BindingContext).SelectedSource);
+
+            // Popped, the page takes no more chart refreshes.
+            Assert.Equal(0, LoadsAfterPop(details, ((ConsumptionDetailsPageShared)details.FindByName<ContentView>("ContentView").Content).GetCustomWebView(), "HybridWebViewCombo"));
+        }
+
+        /// <summary>
+        /// Pops <paramref name="page"/>, then sends a chart refresh: how many times the popped
+        /// page's <paramref name="web"/> view was asked to load it.
+        /// </summary>
+        private static int LoadsAfterPop(Page page, MyHybridWebView web, string sender)
+        {
+            var loads = 0;
+            web.LoadContentRequested += (s, e) => loads++;
+            Looper.MainLooper.Send(() => page.Navigation.PopAsync());
+            G2Host.RunMainThread();
+            MessagingCenter.Send(sender, "Refresh", "<html></html>");
+            return loads;
         }
 
         [Fact]
@@ -191,6 +210,24 @@ namespace Telnorex.Tests
             Assert.Equal("Palier 2", vm.ProgressionPalier);
             Assert.Contains("var donnees = [['', 50]];", _pages["HybridWebViewArea"]);
             Assert.Contains("var graduations = [0,25,50,75,100];", _pages["HybridWebViewArea"]);
+
+            // Appearing twice while the instants download runs leaves one handler: one chart.
+            var charts = 0;
+            var counter = new object();
+            MessagingCenter.Subscribe<string, string>(counter, "Refresh", (sender, html) => charts += sender == "HybridWebViewArea" ? 1 : 0);
+            Constants.IsServiceInstantaneousRunning = true;
+            vm.OnAppearing();
+            vm.OnAppearing();
+            MessagingCenter.Send("Instantaneous", "FinishLoading", true);
+            MessagingCenter.Unsubscribe<string, string>(counter, "Refresh");
+            Assert.Equal(1, charts);
+
+            // A bonus page popped off the navigation takes no more chart refreshes.
+            Telnorex.Views.BonusPage page = null;
+            Looper.MainLooper.Send(() => G2Host.Navigation.PushAsync(page = new Telnorex.Views.BonusPage()));
+            G2Host.RunMainThread();
+            var layout = (ContentView)page.FindByName<ContentView>("Content").Content;
+            Assert.Equal(0, LoadsAfterPop(page, layout.FindByName<MyHybridWebView>("CustomWebView"), "HybridWebViewArea"));
         }
 
         [Fact]

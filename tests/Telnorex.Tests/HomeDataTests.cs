@@ -44,7 +44,8 @@ namespace Telnorex.Tests
             Assert.Equal("16", home.TomorrowMorningTempText);
             Assert.Equal("20", home.TomorrowNoonTempText);
             Assert.Equal($"{DateTime.Today.AddDays(1):ddd} matin", home.TomorrowMorningTitleText);
-            Assert.False(string.IsNullOrEmpty(home.TomorrowMorningTempImage));
+            // Tomorrow's icons are those of 08:00 and 17:00, as the temperatures.
+            Assert.Equal(("02d", "03d"), (home.TomorrowMorningTempImage, home.TomorrowNoonTempImage));
             Assert.StartsWith("Dernière mise à jour ", home.RefreshDateTime);
             Assert.Equal(Constants.DefaultCity, Settings.WeatherLocation);
             Assert.Equal("3/5", _db.GetHomeEntity().LightText);

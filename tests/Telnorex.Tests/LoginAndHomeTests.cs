@@ -83,6 +83,9 @@ namespace Telnorex.Tests
                 Assert.IsType<HomePage>(host.CurrentPage);
                 Assert.True(Settings.IsAllDataDownloaded);
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
+                // Only a hash of the password is kept in the settings.
+                Assert.DoesNotContain("telnorex", Settings.AccountPasswordSettings);
+                Assert.NotEmpty(Settings.AccountPasswordSettings);
 
                 host.Execute("tap burger_menu.png");
                 host.Execute("tap Déconnexion");

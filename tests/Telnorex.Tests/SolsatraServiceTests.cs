@@ -165,6 +165,64 @@ namespace Telnorex.Tests
             LocalBuilding.Use(LocalBuilding.Server);
         }
 
+        /// <summary>
+        /// A type whose request fails stores nothing; the types after it are still stored.
+        /// </summary>
+        [Fact]
+        public async Task FailedInstantTypeSkipsOnlyItself()
+        {
+            Assert.True(await new SolsatraService().Login());
+            var db = new DatabaseManagerService();
+            db.DeleteBonusInstants();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{LocalBuilding.FreePort()}/");
+                listener.Start();
+                _ = Task.Run(async () =>
+                {
+                    while (listener.IsListening)
+                    {
+                        var context = await listener.GetContextAsync();
+                        var type = context.Request.Url.Segments.Last();
+                        context.Response.StatusCode = type == "data_economies_euros" ? 500 : 200;
+                        var body = System.Text.Encoding.UTF8.GetBytes($"{{\"Instantaneous\":{{\"Results\":[{{\"SensorId\":\"{type}\",\"Value\":\"1\",\"TimeStamp\":\"2026-01-05T10:00:00\"}}]}}}}");
+                        await context.Response.OutputStream.WriteAsync(body);
+                        context.Response.Close();
+                    }
+                });
+                Environment.SetEnvironmentVariable("TELNOREX_SERVER", listener.Prefixes.First());
+
+                await new SolsatraService().GetBonusInstants();
+            }
+            LocalBuilding.Use(LocalBuilding.Server);
+
+            Assert.Equal(new[] { "data_bonus_euros", "data_consommation_prochainpalier" }, db.GetBonusInstants().Select(i => i.SensorId).OrderBy(s => s));
+        }
+
+        /// <summary>
+        /// A second login replaces the tokens on the client, and when the server no longer knows
+        /// them (restarted), the probe's new access token is sent with the next requests.
+        /// </summary>
+        [Fact]
+        public async Task RequestsGoOnAfterASecondLoginAndAfterTheServerForgetsTheTokens()
+        {
+            var port = LocalBuilding.FreePort();
+            var solsatra = new SolsatraService();
+            using (var server = LocalServer.Start(port, null))
+            {
+                LocalBuilding.Use(server);
+                Assert.True(await solsatra.Login());
+                Assert.True(await solsatra.Login());
+                Assert.Equal("3/5", await solsatra.GetLightsToString());
+            }
+            using (var restarted = LocalServer.Start(port, null))
+            {
+                LocalBuilding.Use(restarted);
+                Assert.Equal("3/5", await solsatra.GetLightsToString());
+            }
+            LocalBuilding.Use(LocalBuilding.Server);
+        }
+
         [Fact]
         public async Task AdviceRefreshFeedbacksAndAnimations()
         {

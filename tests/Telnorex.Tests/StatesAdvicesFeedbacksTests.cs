@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
+using Plugin.MediaManager;
 using Rg.Plugins.Popup.Services;
 using Telnorex.Commons;
 using Telnorex.Server;
@@ -102,15 +104,20 @@ namespace Telnorex.Tests
                 Assert.Contains("2 Éclairage", screen);
                 Assert.Contains("Baissez d'un degré", screen);
 
+                var handlers = StatusChangedHandlers();
                 Assert.Equal("", host.Execute("tap Baissez d'un degré"));
                 var popup = Assert.IsType<PreviewAdvicePopup>(PopupNavigation.Instance.PopupStack.Last());
                 Assert.Contains("Un degré de moins", host.ScreenText);
+                Assert.True(CrossMediaManager.Current.MediaQueue.Repeat);
 
                 Assert.Equal("", host.Execute("tap CloseCross"));
                 Assert.DoesNotContain(popup, PopupNavigation.Instance.PopupStack);
+                // The closed preview no longer listens to the shared player.
+                Assert.Equal(handlers, StatusChangedHandlers());
 
-                // The back key closes the preview first, then leaves the page.
+                // The back key closes the preview first, then leaves the page. Every preview loops.
                 host.Execute("tap Baissez d'un degré");
+                Assert.True(CrossMediaManager.Current.MediaQueue.Repeat);
                 host.Execute("back");
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
                 Assert.Contains("Baissez d'un degré", host.ScreenText);
@@ -121,6 +128,12 @@ namespace Telnorex.Tests
                 Assert.Contains("4 Cuisine", host.ScreenText);
                 Assert.Contains("Couvrez vos casseroles", host.ScreenText);
                 Assert.DoesNotContain("(actualisation…)", host.ScreenText);
+
+                // With the server out of reach, a pull ends its spinner and keeps the tiles.
+                Environment.SetEnvironmentVariable("TELNOREX_SERVER", $"http://127.0.0.1:{LocalBuilding.FreePort()}/");
+                Assert.Equal("", host.Execute("pull Baissez d'un degré"));
+                Assert.DoesNotContain("(actualisation…)", host.ScreenText);
+                Assert.Contains("Couvrez vos casseroles", host.ScreenText);
 
                 host.Execute("back");
                 Assert.DoesNotContain("Baissez d'un degré", host.ScreenText);
@@ -156,6 +169,12 @@ namespace Telnorex.Tests
             host.Run(() => Application.Current.MainPage.Navigation.PushAsync(page = create()));
             return page;
         }
+
+        /// <summary>
+        /// The handlers on the shared player's StatusChanged.
+        /// </summary>
+        private static int StatusChangedHandlers() =>
+            (CrossMediaManager.Current.GetType().GetField("StatusChanged", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CrossMediaManager.Current) as Delegate)?.GetInvocationList().Length ?? 0;
 
         private static async Task Until(Func<bool> condition, int seconds)
         {

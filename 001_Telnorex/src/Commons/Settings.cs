@@ -1,6 +1,7 @@
 namespace Telnorex.Commons
 {
     using System;
+    using System.Security.Cryptography;
     using static Telnorex.Models.ApartmentTypes;
     using Plugin.Settings;
     using Plugin.Settings.Abstractions;
@@ -21,7 +22,7 @@ namespace Telnorex.Commons
         private static readonly string AccountEmailDefault = string.Empty;
 
 		/// <summary>
-		/// Stored as a plain string in the platform settings store like every other value here.
+		/// Only a salted hash of the password is stored under this key (see HashPassword).
 		/// </summary>
 		private const string AccountPasswordKey = "accountPassword_key";
 		private static readonly string AccountPasswordDefault = string.Empty;
@@ -128,7 +129,19 @@ namespace Telnorex.Commons
 		public static string AccountPasswordSettings
 		{
 			get { return AppSettings.GetValueOrDefault(AccountPasswordKey, AccountPasswordDefault); }
-			set { AppSettings.AddOrUpdateValue(AccountPasswordKey, value); }
+			// An empty value is kept as it is, so logging out still clears the saved password.
+			set { AppSettings.AddOrUpdateValue(AccountPasswordKey, string.IsNullOrEmpty(value) ? value : HashPassword(value)); }
+		}
+
+		/// <summary>
+		/// PBKDF2 (SHA-256) with a random salt, as "salt:hash" in Base64; the password itself is
+		/// never written to the settings store.
+		/// </summary>
+		private static string HashPassword(string password)
+		{
+			var salt = RandomNumberGenerator.GetBytes(16);
+			var hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
+			return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(hash);
 		}
 
 		public static int AccountNbParentSettings

@@ -303,10 +303,11 @@ namespace Telnorex.Services
                 if (weather != null)
                 {
                     foreCaseWeather.MorningWeather.Temperature = morningTemperature.ToString();
-                    // Both periods take the icon of the first forecast entry.
-                    foreCaseWeather.MorningWeather.Image = weather.List[0].Weathers[0].IconName;
+                    // Each period takes the icon of the first forecast step from tomorrow's 08:00
+                    // (morning) or 17:00 (afternoon) on, the hours of the temperatures above.
+                    foreCaseWeather.MorningWeather.Image = weather.List.First(s => string.CompareOrdinal(s.Date, DateTime.Today.AddDays(1).ToString("yyyy-MM-dd") + " 08:00:00") >= 0).Weathers[0].IconName;
                     foreCaseWeather.AfternoonWeather.Temperature = afternoonTemperature.ToString();
-                    foreCaseWeather.AfternoonWeather.Image = weather.List[0].Weathers[0].IconName;
+                    foreCaseWeather.AfternoonWeather.Image = weather.List.First(s => string.CompareOrdinal(s.Date, DateTime.Today.AddDays(1).ToString("yyyy-MM-dd") + " 17:00:00") >= 0).Weathers[0].IconName;
                 }
                 else
                 {

@@ -70,7 +70,7 @@ namespace Telnorex.Services
                 {
                     var root = await GetInstantByType(item);
 
-                    if (root.Instantaneous?.Results?.Count > 0)
+                    if (root?.Instantaneous?.Results?.Count > 0)
                     {
                         var result = root.Instantaneous.Results[0];
 
@@ -102,7 +102,7 @@ namespace Telnorex.Services
                 {
                     var root = await GetInstantByType(item);
 
-                    if (root.Instantaneous?.Results?.Count > 0)
+                    if (root?.Instantaneous?.Results?.Count > 0)
                     {
                         var result = root.Instantaneous.Results[0];
 
@@ -134,7 +134,7 @@ namespace Telnorex.Services
                 {
                     var root = await GetInstantByType(item);
 
-                    if (root.Instantaneous?.Results?.Count > 0)
+                    if (root?.Instantaneous?.Results?.Count > 0)
                     {
                         var result = root.Instantaneous.Results[0];
 
@@ -166,7 +166,7 @@ namespace Telnorex.Services
                 {
                     var root = await GetInstantByType(item);
 
-                    if (root.Instantaneous?.Results?.Count > 0)
+                    if (root?.Instantaneous?.Results?.Count > 0)
                     {
                         var result = root.Instantaneous.Results[0];
 

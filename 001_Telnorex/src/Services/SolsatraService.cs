@@ -74,7 +74,8 @@ namespace Telnorex.Services
             };
 
             var env = Enviroment.Debug;
-            var httpClient = new HttpClient(handler);
+            // Disposed when this method ends, and the handler with it.
+            using var httpClient = new HttpClient(handler);
             httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
 
             // The login token URL is expected to end with the parameter that takes the client id,
@@ -123,8 +124,10 @@ namespace Telnorex.Services
 
         private static void SetRequestHeaders()
         {
-            // TryAddWithoutValidation adds a value next to any existing one for the same header;
-            // it never replaces it.
+            // TryAddWithoutValidation adds a value next to any existing one for the same header, so
+            // the previous tokens are removed first and each header holds the current one only.
+            _client.DefaultRequestHeaders.Remove("Authorization");
+            _client.DefaultRequestHeaders.Remove("automation-token");
             _client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", Constants.AuthenticationToken);
             _client.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
             _client.DefaultRequestHeaders.TryAddWithoutValidation("automation-token", Constants.LoginToken);
@@ -136,13 +139,13 @@ namespace Telnorex.Services
             var env = Enviroment.Debug;
             try
             {
-                // The building consumption endpoint serves as a probe. A non-success status only
-                // fetches a new token into Constants.AuthenticationToken.
+                // The building consumption endpoint serves as a probe. A non-success status fetches
+                // a new token into Constants.AuthenticationToken and puts it on the client.
                 var response = await _client.GetAsync(Enviroment.Debug.Endpoints.BuildingConsumption);
                 if (!response.IsSuccessStatusCode)
                 {
-                    // The client's headers are not set again here.
                     await GetAuthToken();
+                    SetRequestHeaders();
                 }
             }
             catch (Exception ex)
@@ -1089,7 +1092,7 @@ namespace Telnorex.Services
                                                 Date = DateTime.Parse(data.category),
                                                 SourceType = period.source_type,
                                                 ChartType = period.chart_type,
-                                                Name = data.label == null ? (applianceType == null ? period.source_name : applianceType.brand_name) : data.label,
+                                                Name = data.label == null ? (applianceType == null ? period.source_name : SourceDisplayNameToName(applianceType.brand_name)) : data.label,
                                                 Energy = data.category,
                                                 Color = period.color_map?.solid_color,
                                                 BrandName = data.category,

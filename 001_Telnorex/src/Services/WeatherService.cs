@@ -97,6 +97,12 @@ namespace Telnorex.Services
 
     public class CityForecastStep
     {
+        /// <summary>
+        /// The step's time in UTC, "yyyy-MM-dd HH:mm:ss".
+        /// </summary>
+        [JsonProperty("dt_txt")]
+        public string Date { get; set; }
+
         [JsonProperty("weather")]
         public List<WeatherCondition> Weathers { get; set; }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Telnorex.Commons;
 using Telnorex.DataAccess.Databases.Entities;
+using Telnorex.DataAccess.Interfaces;
 using Telnorex.Models;
 using Telnorex.Services;
 using Telnorex.Views;
@@ -59,9 +60,16 @@ namespace Telnorex.ViewModels
         private async void DoRefreshCommand(object param)
         {
             IsBusy = true;
-            // The grid is rebuilt only after the remote fetch completes; if GetAdvices throws,
-            // IsBusy stays true because there is no finally.
-            await new SolsatraService().GetAdvices();
+            // The grid is rebuilt once the remote fetch ends; a failed fetch (no network, an
+            // error status) is logged and the stored advices are shown again.
+            try
+            {
+                await new SolsatraService().GetAdvices();
+            }
+            catch (Exception e)
+            {
+                DependencyService.Get<ILogService>().WriteLog(e.ToString());
+            }
             _buildGridContent();
             IsBusy = false;
         }

@@ -165,12 +165,12 @@ namespace Telnorex.ViewModels
 				if (entity.Name == "power_heating" || entity.Name == "power_hotwater")
 				{
 					entity.Total = Math.Round(entity.Total * urbanPrice, 2);
-					entity.Value = Math.Round(entity.Total * urbanPrice, 2);
+					entity.Value = Math.Round(entity.Value * urbanPrice, 2);
 				}
 				else
 				{
 					entity.Total = Math.Round(entity.Total * energyPrice, 2);
-					entity.Value = Math.Round(entity.Total * energyPrice, 2);
+					entity.Value = Math.Round(entity.Value * energyPrice, 2);
 				}
 			}
 
@@ -179,12 +179,12 @@ namespace Telnorex.ViewModels
 				if (entity.Name == "power_heating" || entity.Name == "power_hotwater")
 				{
 					entity.Total = Math.Round(entity.Total * urbanPrice, 2);
-					entity.Value = Math.Round(entity.Total * urbanPrice, 2);
+					entity.Value = Math.Round(entity.Value * urbanPrice, 2);
 				}
 				else
 				{
 					entity.Total = Math.Round(entity.Total * energyPrice, 2);
-					entity.Value = Math.Round(entity.Total * energyPrice, 2);
+					entity.Value = Math.Round(entity.Value * energyPrice, 2);
 				}
 			}
 
@@ -193,12 +193,12 @@ namespace Telnorex.ViewModels
 				if (entity.Name == "power_heating" || entity.Name == "power_hotwater")
 				{
 					entity.Total = Math.Round(entity.Total * urbanPrice, 2);
-					entity.Value = Math.Round(entity.Total * urbanPrice, 2);
+					entity.Value = Math.Round(entity.Value * urbanPrice, 2);
 				}
 				else
 				{
 					entity.Total = Math.Round(entity.Total * energyPrice, 2);
-					entity.Value = Math.Round(entity.Total * energyPrice, 2);
+					entity.Value = Math.Round(entity.Value * energyPrice, 2);
 				}
 			}
 		}
@@ -302,9 +302,9 @@ namespace Telnorex.ViewModels
 			{
 				IsLoading = true;
 				// Only a "FinishLoading" message sent with "Consumption" as sender and a true
-				// argument clears the spinner and reloads. A false argument leaves IsLoading set,
-				// so GetSolsatraData stays blocked.
-				MessagingCenter.Subscribe<string, bool>("Consumption", "FinishLoading", (sender, args) =>
+				// argument clears the spinner, ends this wait and reloads. A false argument leaves
+				// IsLoading set, so GetSolsatraData stays blocked.
+				MessagingCenter.Subscribe<string, bool>(this, "FinishLoading", (sender, args) =>
 				{
 					if (sender != "Consumption")
 					{
@@ -313,6 +313,7 @@ namespace Telnorex.ViewModels
 
 					if (args)
 					{
+						MessagingCenter.Unsubscribe<string, bool>(this, "FinishLoading");
 						IsLoading = false;
 						Initialize();
 					}

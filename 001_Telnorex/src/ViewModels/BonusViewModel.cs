@@ -29,7 +29,7 @@ namespace Telnorex.ViewModels
                 IsLoading = true;
                 // Removing the old subscription first keeps repeated appearances from stacking
                 // handlers that would each build the chart.
-                MessagingCenter.Unsubscribe<string>("Instantaneous", "FinishLoading");
+                MessagingCenter.Unsubscribe<string, bool>("Instantaneous", "FinishLoading");
                 MessagingCenter.Subscribe<string,bool>("Instantaneous","FinishLoading", (sender, args) =>
                 {
                     // The message is also filtered by sender text, so a message sent on the same

@@ -32,9 +32,10 @@ namespace Telnorex.ViewModels
             this.Description = advice.Description;
             this.Title = advice.Title;
             this.Video = advice.Url;
-            // This runs on every preview, so it switches the shared player's repeat mode each
-            // time, whatever the advice type.
-            CrossMediaManager.Current.PlaybackController.ToggleRepeat();
+            // The shared player loops, whatever the advice type: repeat is switched on if it is
+            // off, so every preview finds it on.
+            if (!CrossMediaManager.Current.MediaQueue.Repeat)
+                CrossMediaManager.Current.PlaybackController.ToggleRepeat();
 
             // Si c'est une vidéo
             if (advice.Type == "video")

@@ -43,7 +43,8 @@ namespace Telnorex.ViewModels
             // always has one to cancel, and each loop keeps the token it started with.
             _cancellationTokenSource = new CancellationTokenSource();
             var cancellationToken = _cancellationTokenSource.Token;
-            Task.Run(() => {
+            // Started on the main thread, so each fetch sets the bound values and the rooms there.
+            Device.BeginInvokeOnMainThread(() => {
                  GetDataInLoop(Constants.MillisecondsDelayToRefreshState, cancellationToken);
              });
         }
@@ -101,7 +102,7 @@ namespace Telnorex.ViewModels
 
                     if(mainRoom != null)
                     {
-                        MainRoomInfoText = FirstCharToUpper(mainRoom.Room.Replace("livingroom", "Pièce à vivre"));
+                        MainRoomInfoText = FirstCharToUpper(mainRoom.Room.Replace("livingroom", "Pièce à vivre", StringComparison.OrdinalIgnoreCase));
                         // Sensor values use '.' as the decimal point, so they are parsed with the
                         // invariant culture whatever the device culture is. The rounded result is
                         // formatted in the current culture, so "21.46" may show as "21,5".
@@ -172,10 +173,10 @@ namespace Telnorex.ViewModels
                 }
                 else
                 {
-                    // When presence data is missing, this resets the main-room fields and leaves
-                    // the presence fields unchanged.
-                    MainRoomInfoText = "Inconnu";
-                    MainRoomValue = "?";
+                    // When presence data is missing, the presence fields are reset, as the main-room
+                    // fields are when temperatures are missing.
+                    PresenceInfoText = "Inconnu";
+                    PresenceValue = "?";
                 }
 
                 _solsatraService = null;

@@ -51,5 +51,15 @@ namespace Telnorex.Views
 			_bonusViewModel.OnAppearing();
 		}
 
+		/// <summary>
+		/// A page popped off the navigation has no parent: its layout takes no more chart refreshes.
+		/// </summary>
+		protected override void OnParentSet()
+		{
+			base.OnParentSet();
+			if (Parent == null)
+				MessagingCenter.Unsubscribe<string, string>(_bonusPageShared, "Refresh");
+		}
+
 	}
 }

@@ -40,8 +40,9 @@ namespace Telnorex.Views
             TitleBar.Image = Constants.ImageBackPath;
 
             // The lambda reads _customWebView when a message arrives, so a "Refresh" sent before
-            // AddConsumptionDetailsPage has run would hit a null field.
-            MessagingCenter.Subscribe<string, string>("HybridWebViewCombo", "Refresh", (sender, args) =>
+            // AddConsumptionDetailsPage has run would hit a null field. The page itself subscribes,
+            // so OnParentSet can release it when the page is popped.
+            MessagingCenter.Subscribe<string, string>(this, "Refresh", (sender, args) =>
             {
                 // Only "Refresh" messages sent by "HybridWebViewCombo" are handled; any other
                 // sender is ignored.
@@ -102,6 +103,16 @@ namespace Telnorex.Views
             _consumptionDetailsPageShared.OnAppearing();
 
             _consumptionDetailsViewModel.Initialize();
+        }
+
+        /// <summary>
+        /// A page popped off the navigation has no parent: it takes no more chart refreshes.
+        /// </summary>
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent == null)
+                MessagingCenter.Unsubscribe<string, string>(this, "Refresh");
         }
 
         #endregion

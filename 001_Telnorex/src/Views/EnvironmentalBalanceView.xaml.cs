@@ -22,14 +22,15 @@ namespace Telnorex.Views
 
             CarouselView.PositionSelected += (sender, args) =>
             {
+                // Both arrows show between the ends; each end then hides the arrow past it.
+                this.LeftArrowImage.IsVisible = this.RightArrowImage.IsVisible = true;
                 if (args.SelectedPosition == 0)
                 {
                     this.LeftArrowImage.IsVisible = false;
                     this.RightArrowImage.IsVisible = true;
                 }
                 // With a single page, both checks match and this later one wins, so only the left
-                // arrow shows. Positions between the ends change neither arrow, leaving whatever
-                // the last end set.
+                // arrow shows.
                 if (args.SelectedPosition == CarouselView.ItemsSource.GetCount() - 1)
                 {
                     this.LeftArrowImage.IsVisible = true;

@@ -39,5 +39,11 @@ namespace Telnorex.Views
 
             ContentView.Content = _previewAdvicePopupShared;
         }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _previewAdvicePopupShared.OnDisappearing();
+        }
     }
 }

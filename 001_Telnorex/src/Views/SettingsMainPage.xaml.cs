@@ -1,3 +1,4 @@
+using Telnorex.DataAccess.Interfaces;
 using Telnorex.ViewModels;
 using System;
 using Xamarin.Forms;
@@ -30,7 +31,11 @@ namespace Telnorex.Views
                 // orientation.
                 SizeChanged += OnPageSizeChanged;
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                // A failure while building the page is logged, as on the home page.
+                DependencyService.Get<ILogService>().WriteLog(e.ToString());
+            }
         }
 
         private void OnPageSizeChanged(object sender, EventArgs e)

@@ -11,8 +11,8 @@ namespace Telnorex.Views.Caldabex
 			InitializeComponent ();
             
             // Only messages from "HybridWebViewArea" are acted on; the argument string becomes the
-            // web view's new content.
-            MessagingCenter.Subscribe<string, string>("HybridWebViewArea", "Refresh", (sender, args) =>
+            // web view's new content. The layout itself subscribes, so BonusPage can release it.
+            MessagingCenter.Subscribe<string, string>(this, "Refresh", (sender, args) =>
             {
                 // The sender is cast to string, so it must be that name.
                 if ((string)sender != "HybridWebViewArea")

@@ -16,13 +16,21 @@ namespace Telnorex.Views.Caldabex
             InitializeComponent();
 
             // Subscribes to the shared CrossMediaManager.Current, so status changes from any
-            // playback reach this popup; the handler is never removed here.
-            CrossMediaManager.Current.StatusChanged += (sender, args) =>
+            // playback reach this popup until it closes (OnDisappearing).
+            _statusChanged = (sender, args) =>
             {
                 // Only Playing hides the thumbnail; pausing or stopping leaves it hidden.
                 if (args.Status == MediaPlayerStatus.Playing)
                     Thumbnail.IsVisible = false;
             };
+            CrossMediaManager.Current.StatusChanged += _statusChanged;
+        }
+
+        private readonly StatusChangedEventHandler _statusChanged;
+
+        public override void OnDisappearing()
+        {
+            CrossMediaManager.Current.StatusChanged -= _statusChanged;
         }
     }
 }

@@ -8,5 +8,11 @@ namespace Telnorex.Views.Shared
     /// </summary>
     public abstract class PreviewAdvicePopupShared : ContentView
     {
+        /// <summary>
+        /// Called by the popup when it closes.
+        /// </summary>
+        public virtual void OnDisappearing()
+        {
+        }
     }
 }

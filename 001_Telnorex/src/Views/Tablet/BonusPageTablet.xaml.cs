@@ -13,7 +13,8 @@ namespace Telnorex.Views.Tablet
             // This must run first so CustomWebView exists when the handler fires.
             InitializeComponent();
             
-            MessagingCenter.Subscribe<string, string>("HybridWebViewArea", "Refresh", (sender, args) => {
+            // The layout itself subscribes, so BonusPage can release it.
+            MessagingCenter.Subscribe<string, string>(this, "Refresh", (sender, args) => {
                 // Only messages whose sender string equals "HybridWebViewArea" reload the view;
                 // args carries the content to load.
                 if (sender != "HybridWebViewArea") return;

@@ -21,12 +21,20 @@ namespace Telnorex.Views.Tablet
             Thumbnail.WidthRequest = videoWidth;
 
             // Handler is attached to the shared media manager, so any player reaching Playing
-            // hides this thumbnail; it is never detached when the popup closes.
-            Plugin.MediaManager.CrossMediaManager.Current.StatusChanged += (sender, args) =>
+            // hides this thumbnail; it is detached when the popup closes (OnDisappearing).
+            _statusChanged = (sender, args) =>
             {
                 if (args.Status == Plugin.MediaManager.Abstractions.Enums.MediaPlayerStatus.Playing)
                     Thumbnail.IsVisible = false;
             };
+            Plugin.MediaManager.CrossMediaManager.Current.StatusChanged += _statusChanged;
+        }
+
+        private readonly Plugin.MediaManager.Abstractions.StatusChangedEventHandler _statusChanged;
+
+        public override void OnDisappearing()
+        {
+            Plugin.MediaManager.CrossMediaManager.Current.StatusChanged -= _statusChanged;
         }
     }
 }
