@@ -174,6 +174,25 @@ namespace Telnorex.Tests
         }
 
         [Fact]
+        public void WebViewRendererLoadsOnlyItsCurrentElementAndLetsGoOfIt()
+        {
+            var old = new MyHybridWebView { Uri = "<p>Ancienne</p>" };
+            var current = new MyHybridWebView { Uri = "<p>Nouvelle</p>" };
+            var renderer = new Telnorex.Droid.CustomControls.MyHybridWebViewRenderer();
+            renderer.SetElement(old);
+            renderer.SetElement(current);
+            old.LoadContent("<p>Ancienne rechargée</p>");
+            G2Host.RunMainThread();
+            Assert.Equal("<p>Nouvelle</p>", renderer.Control.Data);
+
+            // Torn down, the renderer is given no element.
+            renderer.SetElement(null);
+            current.LoadContent("<p>Plus montrée</p>");
+            G2Host.RunMainThread();
+            Assert.Equal("<p>Nouvelle</p>", renderer.Control.Data);
+        }
+
+        [Fact]
         public void StaleDataWaitsForTheRunningDownloadThenDraws()
         {
             Settings.DateTimeDownloadAggregated = DateTime.Now.AddDays(-3);

@@ -28,7 +28,7 @@ namespace Telnorex.Droid.CustomControls
               webView.Settings.JavaScriptEnabled = true;
               SetNativeControl(webView);
           }
-          var uri = Element.Uri;
+          var uri = Element?.Uri;
           if (!string.IsNullOrEmpty(uri))
           {
               // The interface is registered before the page loads, because WebView applies it only
@@ -45,7 +45,7 @@ namespace Telnorex.Droid.CustomControls
               Control.RemoveJavascriptInterface("jsBridge");
               var hybridWebView = e.OldElement;
               hybridWebView.Cleanup();
-              Element.LoadContentRequested -= LoadContentRequested;
+              hybridWebView.LoadContentRequested -= LoadContentRequested;
           }
 
           if (e.NewElement != null)
