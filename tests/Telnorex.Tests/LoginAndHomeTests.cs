@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -244,6 +245,29 @@ namespace Telnorex.Tests
                 var next = Video(host).VideoSource.ToList();
                 Assert.NotEqual(first, next);
                 Assert.DoesNotContain(next.Take(next.Count - 1), clip => clip.Contains(pose));
+            }
+        }
+
+        [Fact]
+        public void VideoPlaysOnThroughClipsSetAfterItsSurfaceAndItsRendererLetsGoOfIt()
+        {
+            using (var host = new TestHost().Launch())
+            {
+                var clips = new[] { "un.mp4", "deux.mp4" }.Select(n => Path.Combine(host.Home, n)).ToList();
+                clips.ForEach(clip => File.WriteAllBytes(clip, Media.Mp4(clip)));
+                var video = new VideoCustom();
+                var finished = 0;
+                video.FinishedPlaying += (sender, e) => finished++;
+                // On screen first (its surface and player come), then the clips.
+                host.Run(() => Application.Current.MainPage = new ContentPage { Content = video });
+                host.Run(() => video.VideoSource = new ObservableCollection<string>(clips));
+                host.Execute("wait 6");
+
+                Assert.Equal(1, finished);
+                Assert.Contains("vidéo: deux.mp4 (en lecture", host.ScreenText);
+
+                // Torn down, the renderer is given no element.
+                host.Run(() => Xamarin.Forms.Platform.Android.Platform.GetRenderer(video).SetElement(null));
             }
         }
 

@@ -230,8 +230,8 @@ namespace Telnorex.ViewModels
             {
                 _playingAnimationType = _isNotificationVisible ? PlayingAnimationType.BeginNotification : PlayingAnimationType.Normal;
                 var playlist = _animationManagerService.GetFirstAnimations();
-                // The renderer loops only a player made for a playlist of several clips, so a
-                // player made before (for no clip) is released first.
+                // A player left from before is released first, so the playlist starts on a fresh
+                // one.
                 _videoPlayer.RemoveVideo();
                 Play(playlist);
                 _isAnimationPlaying = true;

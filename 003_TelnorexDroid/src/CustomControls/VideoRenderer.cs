@@ -35,8 +35,8 @@ namespace Telnorex.Droid.CustomControls
         private ILogService _logService;
         private bool _isCompletionSubscribed;
         /// <summary>
-        /// Created lazily. A loop handler is attached only when the element has more than one
-        /// source at creation time, so a single file plays once.
+        /// Created lazily, with the handler that moves on through the queue when a clip ends,
+        /// whatever sources the element has at creation time.
         /// </summary>
         internal MediaPlayer VideoPlayer
         {
@@ -52,30 +52,28 @@ namespace Telnorex.Droid.CustomControls
                         _videoPlayer.SetSurface(_surface);
                     }
 
-                    if (Element.VideoSource.Count > 1)
+                    _videoPlayer.Completion += (o, eventArgs) =>
                     {
-                        _videoPlayer.Completion += (o, eventArgs) =>
+                        Element.OnFinishedPlaying();
+                        _videoIndex++;
+
+                        // Past the last entry it wraps to 0; with a null queue it keeps
+                        // counting up.
+                        if (_videoIndex == _queue?.Length)
                         {
-                            Element.OnFinishedPlaying();
-                            _videoIndex++;
+                            _videoIndex = 0;
+                        }
 
-                            // Past the last entry it wraps to 0; with a null queue it keeps
-                            // counting up.
-                            if (_videoIndex == _queue?.Length)
-                            {
-                                _videoIndex = 0;
-                            }
-
-                            PlayVideo();
-                        };
-                    }
+                        PlayVideo();
+                    };
 
                     _videoPlayer.VideoSizeChanged += (sender, args) =>
                     AdjustTextureViewAspect(args.Width, args.Height);
 
-                    // Subscribed again each time a player is created, so handlers add up on the
-                    // element.
-                    Element.RemoveVideoEventHandler += (sender, args) => RemoveVideo();
+                    // Subscribed again each time a player is created, once the earlier
+                    // subscription is removed, so the element holds one handler.
+                    Element.RemoveVideoEventHandler -= Element_RemoveVideo;
+                    Element.RemoveVideoEventHandler += Element_RemoveVideo;
 
                     // The placeholder stays on top until the first frame renders, which hides the
                     // blank surface.
@@ -170,9 +168,18 @@ namespace Telnorex.Droid.CustomControls
                 SetNativeControl(_mainFrameLayout);
             }
 
-            // Runs again each time the element changes, and handlers on the old element are never
-            // removed.
-            e.NewElement.PropertyChanged += NewElement_PropertyChanged;
+            // Runs again each time the element changes: the old element's handlers are removed and
+            // the new element, if any, is followed.
+            if (e.OldElement != null)
+            {
+                e.OldElement.PropertyChanged -= NewElement_PropertyChanged;
+                e.OldElement.RemoveVideoEventHandler -= Element_RemoveVideo;
+            }
+
+            if (e.NewElement != null)
+            {
+                e.NewElement.PropertyChanged += NewElement_PropertyChanged;
+            }
 
             if ((e.OldElement != null) && (_videoPlayer != null) && _isCompletionSubscribed)
             {
@@ -193,12 +200,15 @@ namespace Telnorex.Droid.CustomControls
                 && videoPlayerElement.VideoSource != null && videoPlayerElement.VideoSource.Count > 0)
             {
                 // Copied so that the queue does not change if the element's list is edited later.
-                var list = Element?.VideoSource.ToList();
+                var list = videoPlayerElement.VideoSource.ToList();
                 _videoIndex = 0;
                 _queue = list.ToArray();
                 PlayVideo();
             }
         }
+
+        private void Element_RemoveVideo(object sender, EventArgs e) => RemoveVideo();
+
         private void RemoveVideo()
         {
             _placeholder.Visibility = ViewStates.Visible;
@@ -256,13 +266,18 @@ namespace Telnorex.Droid.CustomControls
                 return;
             }
 
+            // The size is not known yet, or the file has no picture: there is nothing to fit.
+            if (videoWidth == 0 || videoHeight == 0)
+            {
+                return;
+            }
+
             var renderer = Control;
             var textureView = _mainVideoView as TextureView;
 
             var pW = renderer.Width;
             var pH = renderer.Height;
 
-            // A video width of zero gives infinity or NaN here.
             var vH = (double)videoHeight / videoWidth;
 
             int newWidth;
