@@ -145,11 +145,11 @@ namespace Telnorex.DataAccess.Databases
         /// </summary>
         private SQLite.Net.SQLiteConnection CheckDataBaseFile()
         {
-          
+            SQLite.Net.SQLiteConnection connection = null;
             try
             {
                 var sqlite = DependencyService.Get<ISqLite>();
-                var connection = sqlite.GetConnection();
+                connection = sqlite.GetConnection();
                 
                 connection.CreateTable<T>();
                 return connection;
@@ -157,6 +157,7 @@ namespace Telnorex.DataAccess.Databases
             catch (Exception ex)
             {
                 DependencyService.Get<ILogService>().WriteLog(ex.ToString());
+                connection?.Dispose();
                 return null;
             }
         }
