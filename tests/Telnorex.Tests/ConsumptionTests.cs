@@ -220,14 +220,14 @@ namespace Telnorex.Tests
             db.DeleteBonusInstants();
             db.AddBonusInstant(new BonusInstantaneousEntity { SensorId = "data_economies_euros", Value = "42.4", Date = DateTime.Now });
             db.AddBonusInstant(new BonusInstantaneousEntity { SensorId = "data_consommation_prochainpalier", Value = "Palier 2", Date = DateTime.Now });
-            db.AddBonusInstant(new BonusInstantaneousEntity { SensorId = "data_bonus_euros", Value = "50", Date = DateTime.Now });
+            db.AddBonusInstant(new BonusInstantaneousEntity { SensorId = "data_bonus_euros", Value = "50.5", Date = DateTime.Now });
 
             var vm = new BonusViewModel(null);
             vm.OnAppearing();
 
             Assert.Equal("42", vm.Economie);
             Assert.Equal("Palier 2", vm.ProgressionPalier);
-            Assert.Contains("var donnees = [['', 50]];", _pages["HybridWebViewArea"]);
+            Assert.Contains("var donnees = [['', 50.5]];", _pages["HybridWebViewArea"]);
             Assert.Contains("var graduations = [0,25,50,75,100];", _pages["HybridWebViewArea"]);
 
             // Appearing twice while the instants download runs leaves one handler: one chart.
