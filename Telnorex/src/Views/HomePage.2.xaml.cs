@@ -1,8 +1,0 @@
-using SlideOverKit;
-
-namespace Telnorex.Views
-{
-    public partial class HomePage : MenuContainerPage
-    {
-    }
-}
