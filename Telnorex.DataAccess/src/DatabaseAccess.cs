@@ -22,9 +22,7 @@ namespace Telnorex.DataAccess.Databases
 	        {
 	            try
 	            {
-	                var items = connection.GetAllWithChildren<T>(null,false);
-
-	                return items;
+	                return connection.GetAllWithChildren<T>(null,false);
 	            }
 	            catch (Exception ex)
 	            {
@@ -44,9 +42,7 @@ namespace Telnorex.DataAccess.Databases
             {
                 try
                 {
-                    var item = connection.Get<T>(id);
-
-                    return item;
+                    return connection.Get<T>(id);
                 }
                 catch (Exception ex)
                 {
