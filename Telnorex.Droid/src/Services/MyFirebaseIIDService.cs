@@ -55,15 +55,12 @@ namespace Telnorex.Droid.Services
             string url = $"{Enviroment.ServerUri}api/v1/admin/fcm";
             var uri = new Uri(url);
 
-            var tokenSaved = token;
-
             // The token is joined into the JSON text as is, so a token holding a quote or
             // backslash would produce invalid JSON.
             var jsonData = "{\"token_fcm\":\"" + token + "\"}";
 
             var content = new StringContent(jsonData, Encoding.UTF8, "application/json");
 
-            var headers = _client.DefaultRequestHeaders;
             var response = new HttpResponseMessage();
 
             try {

@@ -26,9 +26,8 @@ namespace Telnorex.Droid.Services
             }
             var pathFile = Path.Combine(path.Path, sqliteFilename);
 
-            var conn = new SQLiteConnection(new SQLitePlatformAndroid(), pathFile);
             // Return the database connection 
-            return conn;
+            return new SQLiteConnection(new SQLitePlatformAndroid(), pathFile);
         }
     }
 }
