@@ -18,8 +18,8 @@ namespace Telnorex.Services
         private readonly ConsumptionYearBusiness _consumptionYearBusiness;
         private readonly ConsumptionMonthBusiness _consumptionMonthBusiness;
         private readonly ConsumptionWeekBusiness _consumptionWeekBusiness;
-        private readonly ConsumptionInstantBusiness _consumptionIntantBusiness;
-        private readonly BonusInstantBusiness _bonusIntantBusiness;
+        private readonly ConsumptionInstantBusiness _consumptionInstantBusiness;
+        private readonly BonusInstantBusiness _bonusInstantBusiness;
         private readonly CarbonFootprintInstantaneousBusiness _carbonFootprintInstantaneousBusiness;
         private readonly BuildingInstantaneousBusiness _buildingInstantaneousBusiness;
         private readonly HousingInstantaneousBusiness _housingInstantaneousBusiness;
@@ -44,8 +44,8 @@ namespace Telnorex.Services
                 _consumptionYearBusiness             = new ConsumptionYearBusiness();
                 _consumptionWeekBusiness             = new ConsumptionWeekBusiness();
                 _consumptionMonthBusiness            = new ConsumptionMonthBusiness();
-                _consumptionIntantBusiness           = new ConsumptionInstantBusiness();
-                _bonusIntantBusiness                 = new BonusInstantBusiness();
+                _consumptionInstantBusiness          = new ConsumptionInstantBusiness();
+                _bonusInstantBusiness                = new BonusInstantBusiness();
                 _buildingInstantaneousBusiness       = new BuildingInstantaneousBusiness();
                 _housingInstantaneousBusiness        = new HousingInstantaneousBusiness();
                 _carbonFootprintInstantaneousBusiness = new CarbonFootprintInstantaneousBusiness();
@@ -99,17 +99,17 @@ namespace Telnorex.Services
         /// <summary>
         /// The background refresh empties this table before each fetch of instantaneous data.
         /// </summary>
-        public void DeleteConsumptionInstants() => _consumptionIntantBusiness.DeleteAllItems();
+        public void DeleteConsumptionInstants() => _consumptionInstantBusiness.DeleteAllItems();
 
-        public void AddConsumptionInstant(ConsumptionInstantaneousEntity instant) => _consumptionIntantBusiness.InsertItem(instant);
+        public void AddConsumptionInstant(ConsumptionInstantaneousEntity instant) => _consumptionInstantBusiness.InsertItem(instant);
 
-        public List<ConsumptionInstantaneousEntity> GetConsumptionInstants() => _consumptionIntantBusiness.GetItems().ToList();
+        public List<ConsumptionInstantaneousEntity> GetConsumptionInstants() => _consumptionInstantBusiness.GetItems().ToList();
 
-        public void DeleteBonusInstants() => _bonusIntantBusiness.DeleteAllItems();
+        public void DeleteBonusInstants() => _bonusInstantBusiness.DeleteAllItems();
 
-        public void AddBonusInstant(BonusInstantaneousEntity instant) => _bonusIntantBusiness.InsertItem(instant);
+        public void AddBonusInstant(BonusInstantaneousEntity instant) => _bonusInstantBusiness.InsertItem(instant);
 
-        public List<BonusInstantaneousEntity> GetBonusInstants() => _bonusIntantBusiness.GetItems().ToList();
+        public List<BonusInstantaneousEntity> GetBonusInstants() => _bonusInstantBusiness.GetItems().ToList();
 
         public void DeleteCarbonFootprintInstants() => _carbonFootprintInstantaneousBusiness.DeleteAllItems();
 
