@@ -111,13 +111,13 @@ namespace Telnorex.Services
 
 				if (lightsOld != null && lightsOld?.Count > 0)
 				{
-					// The variable says "off" but the filter counts lights whose value is "on";
+					// The filter counts lights whose value is "on";
 					// e.g. 3 of 5 lights on gives "3/5". Exact, case-sensitive match with no
 					// trimming, unlike the shutter count.
-					var countLightsOff = lightsOld.Where(l => l.Value == "on").ToList().Count;
+					var countLightsOn = lightsOld.Where(l => l.Value == "on").ToList().Count;
 					var countLights = lightsOld.Count;
 
-					return countLightsOff + "/" + countLights;
+					return countLightsOn + "/" + countLights;
 				}
 				return DefaultValueLightsAndShutters;
 			}
