@@ -136,7 +136,6 @@ namespace Telnorex.Services
         #region Connection
         private async Task CheckConnection()
         {
-            var env = Enviroment.Debug;
             try
             {
                 // The building consumption endpoint serves as a probe. A non-success status fetches
@@ -186,8 +185,7 @@ namespace Telnorex.Services
                     using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
                     {
                         var serializer = new JsonSerializer();
-                        var savings = serializer.Deserialize<SavingsRootObject>(reader);
-                        return savings;
+                        return serializer.Deserialize<SavingsRootObject>(reader);
                     }
                 }
             }
@@ -211,8 +209,7 @@ namespace Telnorex.Services
                 // the text is built from the number of appliances whose state is exactly "on" and
                 // the list length. Any failure, including an empty objects array, also returns the
                 // default.
-                var value = (instant.data.objects[0].appliances == null || instant.data.objects[0].appliances.Count == 0) ? DefaultValueLightsAndShutters : $"{instant.data.objects[0].appliances.Count(x => x.state == "on")}/{instant.data.objects[0].appliances.Count}";
-                return value;
+                return (instant.data.objects[0].appliances == null || instant.data.objects[0].appliances.Count == 0) ? DefaultValueLightsAndShutters : $"{instant.data.objects[0].appliances.Count(x => x.state == "on")}/{instant.data.objects[0].appliances.Count}";
             }
             catch (Exception ex)
             {
@@ -265,8 +262,7 @@ namespace Telnorex.Services
             try
             {
                 var instant = await GetShutters();
-                var value = (instant.data.objects[0].appliances == null || instant.data.objects[0].appliances.Count == 0) ? DefaultValueLightsAndShutters : $"{instant.data.objects[0].appliances.Count(x => x.state == "on")}/{instant.data.objects[0].appliances.Count}";
-                return value;
+                return (instant.data.objects[0].appliances == null || instant.data.objects[0].appliances.Count == 0) ? DefaultValueLightsAndShutters : $"{instant.data.objects[0].appliances.Count(x => x.state == "on")}/{instant.data.objects[0].appliances.Count}";
             }
             catch (Exception ex)
             {
@@ -580,8 +576,7 @@ namespace Telnorex.Services
                     using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
                     {
                         var serializer = new JsonSerializer();
-                        var animations = serializer.Deserialize<AnimationRootObject>(reader);
-                        return animations;
+                        return serializer.Deserialize<AnimationRootObject>(reader);
                     }
                 }
             }
@@ -603,8 +598,7 @@ namespace Telnorex.Services
                     using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
                     {
                         var serializer = new JsonSerializer();
-                        var feedbacks = serializer.Deserialize<FeedbackRootObject>(reader);
-                        return feedbacks;
+                        return serializer.Deserialize<FeedbackRootObject>(reader);
                     }
                 }
             }
