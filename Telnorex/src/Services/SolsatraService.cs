@@ -82,11 +82,11 @@ namespace Telnorex.Services
             // since the id is appended directly after it.
             var url = $"{env.LoginTokenUrl}{env.ClientId}&client_secret={env.ClientSecret}";
 
-            var HttpResponseMessage = await httpClient.PostAsync(url, null);
+            var response = await httpClient.PostAsync(url, null);
 
             // On failure, the previous AuthenticationToken is kept, and no error is raised.
-            if (!HttpResponseMessage.IsSuccessStatusCode) return;
-            using (var responseStream = await HttpResponseMessage.Content.ReadAsStreamAsync())
+            if (!response.IsSuccessStatusCode) return;
+            using (var responseStream = await response.Content.ReadAsStreamAsync())
             {
                 using (var reader = new JsonTextReader(new System.IO.StreamReader(responseStream)))
                 {
