@@ -332,7 +332,7 @@ namespace Telnorex.Services
                     // The look-back is 10 minus the offset hours, in days. An offset of +2 goes
                     // back 8 days, +10 goes back none, and -5 goes back 15. At an offset of 0 the
                     // first branch goes back 9 days, not 10.
-                    _now = _now.AddDays(-Convert.ToDouble(10 - dateTimeOffset.Offset.Hours));
+                    _now = _now.AddDays(-(10 - dateTimeOffset.Offset.Hours));
                 }
                 // Unlike the other fetches, this start is not rebuilt to midnight here. It is
                 // whatever StartOfWeek returns for that date.
@@ -386,7 +386,7 @@ namespace Telnorex.Services
 			_stopTime = DateTime.Now;
 
 			// 70 days covers ten weeks before today.
-			_now = _now.AddDays(-Convert.ToDouble(70));
+			_now = _now.AddDays(-70);
 			_startTime = new DateTime(_now.Year, _now.Month, _now.Day,0,0,0);
 			var uri = SolsatraServerUri + "api/v1/data/aggregated/condo/source/" + source + "?step=week&start=" + _startTime.ToString("yyyy-MM-dd HH:mm:ss") + "&stop=" + _stopTime.ToString("yyyy-MM-dd HH:mm:ss");
 			// Request failures are not caught here and reach the caller.
