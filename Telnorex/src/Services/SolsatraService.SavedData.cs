@@ -148,18 +148,18 @@ namespace Telnorex.Services
                     // Lights and shutters get their own default value and the room name gets a
                     // default name; every other text field falls back to "?".
                     home.StoreText = DefaultValueLightsAndShutters;
-                    home.TomorrowMorningTempText = "?";
-                    home.TomorrowMorningTitleText = "?";
-                    home.TomorrowNoonTempText = "?";
-                    home.TomorrowNoonTitleText = "?";
-                    home.ActualTempText = "?";
-                    home.BonusText = "?";
-                    home.Co2Text = "?";
+                    home.TomorrowMorningTempText = DefaultValue;
+                    home.TomorrowMorningTitleText = DefaultValue;
+                    home.TomorrowNoonTempText = DefaultValue;
+                    home.TomorrowNoonTitleText = DefaultValue;
+                    home.ActualTempText = DefaultValue;
+                    home.BonusText = DefaultValue;
+                    home.Co2Text = DefaultValue;
                     home.LightText = DefaultValueLightsAndShutters;
-                    home.EconomyEuroText = "?";
-                    home.EconomyWattText = "?";
+                    home.EconomyEuroText = DefaultValue;
+                    home.EconomyWattText = DefaultValue;
                     home.HomePlaceText = DefaultRoomName;
-                    home.HomeTempText = "?";
+                    home.HomeTempText = DefaultRoomTemperature;
                 }
 
 	            return home;
