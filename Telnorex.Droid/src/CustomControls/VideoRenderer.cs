@@ -126,7 +126,7 @@ namespace Telnorex.Droid.CustomControls
 
                 // API 14 is where TextureView became available; older devices fall back to a
                 // VideoView surface.
-                if ((int)Build.VERSION.SdkInt < 14)
+                if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.IceCreamSandwich)
                 {
                     var videoView = new VideoView(Context)
                     {
