@@ -33,8 +33,7 @@ namespace Telnorex.ViewModels
             var solsatra = new SolsatraService();
             var listDataAcess = solsatra.GetSavedAdvices();
             // Maps stored category entities into model categories.
-            var listDomaines = MapperSingleton.Instance.Map<List<AdviceCategoryEntity>, List<AdviceCategory>>(listDataAcess);
-            return listDomaines;
+            return MapperSingleton.Instance.Map<List<AdviceCategoryEntity>, List<AdviceCategory>>(listDataAcess);
         }
 
         public ICommand SelectAdviceCommand

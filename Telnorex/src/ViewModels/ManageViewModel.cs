@@ -65,9 +65,7 @@ namespace Telnorex.ViewModels
         {
             SolsatraService solsatraService = new SolsatraService();
             List<AdviceCategoryEntity> savedAdvices = solsatraService.GetSavedAdvices();
-            List<AdviceCategory> sa = MapperSingleton.Instance.Map<List<AdviceCategoryEntity>, List<AdviceCategory>>(savedAdvices);
-
-            return sa;
+            return MapperSingleton.Instance.Map<List<AdviceCategoryEntity>, List<AdviceCategory>>(savedAdvices);
         }
 
         /// <summary>

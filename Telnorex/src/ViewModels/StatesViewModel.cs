@@ -85,11 +85,9 @@ namespace Telnorex.ViewModels
             {
                 var _solsatraService = new SolsatraService();
 
-                string lightValue = await _solsatraService.GetLightsToString();
-                LightsValue = lightValue;
+                LightsValue = await _solsatraService.GetLightsToString();
 
-                string shutterValue = await _solsatraService.GetShuttersToString();
-                ShuttersValue = shutterValue;
+                ShuttersValue = await _solsatraService.GetShuttersToString();
 
                 Result mainRoom;
                 var instantaneousRoomsValues = await _solsatraService.GetInstantByType("temperature");
@@ -183,8 +181,7 @@ namespace Telnorex.ViewModels
             }
             catch (Exception ex)
             {
-                var _logService = DependencyService.Get<ILogService>();
-                _logService.WriteLog(ex.ToString());
+                DependencyService.Get<ILogService>().WriteLog(ex.ToString());
             }
         }
 
