@@ -83,14 +83,14 @@ namespace Telnorex.ViewModels
         {
             try
             {
-                var _solsatraService = new SolsatraService();
+                var solsatraService = new SolsatraService();
 
-                LightsValue = await _solsatraService.GetLightsToString();
+                LightsValue = await solsatraService.GetLightsToString();
 
-                ShuttersValue = await _solsatraService.GetShuttersToString();
+                ShuttersValue = await solsatraService.GetShuttersToString();
 
                 Result mainRoom;
-                var instantaneousRoomsValues = await _solsatraService.GetInstantByType("temperature");
+                var instantaneousRoomsValues = await solsatraService.GetInstantByType("temperature");
                 if (instantaneousRoomsValues != null)
                 {
                     // Room names are compared case-insensitively against Constants.MainRoom, so
@@ -151,7 +151,7 @@ namespace Telnorex.ViewModels
                     };
                 }
 
-                var presence = await _solsatraService.GetInstantByType("presence");
+                var presence = await solsatraService.GetInstantByType("presence");
                 if (presence != null)
                 {
                     // Only the first result is read. An empty result list throws here and is
@@ -177,7 +177,7 @@ namespace Telnorex.ViewModels
                     PresenceValue = "?";
                 }
 
-                _solsatraService = null;
+                solsatraService = null;
             }
             catch (Exception ex)
             {
