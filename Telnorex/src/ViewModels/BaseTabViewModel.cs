@@ -697,10 +697,10 @@ namespace Telnorex.ViewModels
 					case 1:
 						var performancePourcentagePeriodePassee =
 							instantaneous.FirstOrDefault(i => i.SensorId.Contains("data_comparaisonmoisglissant"))?.Value;
-						var performancePourcentagePeriodePasseeInt = string.IsNullOrEmpty(performancePourcentagePeriodePassee)
+						var performancePourcentagePeriodePasseeDouble = string.IsNullOrEmpty(performancePourcentagePeriodePassee)
 							? 0.0
 							: double.Parse(performancePourcentagePeriodePassee, CultureInfo.InvariantCulture);
-						PerformancePourcentagePeriodePassee = Convert.ToInt32(Math.Round(performancePourcentagePeriodePasseeInt));
+						PerformancePourcentagePeriodePassee = Convert.ToInt32(Math.Round(performancePourcentagePeriodePasseeDouble));
 
 						var performancePourcentageVoisins =
 							instantaneous.FirstOrDefault(i => i.SensorId.Contains("data_comparaisonvoisinsmois"))?.Value;
@@ -739,10 +739,10 @@ namespace Telnorex.ViewModels
 
 						var performancePourcentagePeriodePasseeSemaine =
 							instantaneous.FirstOrDefault(i => i.SensorId.Contains("data_comparaisonsemaineglissante"))?.Value;
-						var performancePourcentagePeriodePasseeIntSemaine = string.IsNullOrEmpty(performancePourcentagePeriodePasseeSemaine)
+						var performancePourcentagePeriodePasseeDoubleSemaine = string.IsNullOrEmpty(performancePourcentagePeriodePasseeSemaine)
 							? 0.0
 							: double.Parse(performancePourcentagePeriodePasseeSemaine, CultureInfo.InvariantCulture);
-						PerformancePourcentagePeriodePassee = Convert.ToInt32(Math.Round(performancePourcentagePeriodePasseeIntSemaine));
+						PerformancePourcentagePeriodePassee = Convert.ToInt32(Math.Round(performancePourcentagePeriodePasseeDoubleSemaine));
 
 						var performancePourcentageVoisinsSemaine =
 							instantaneous.FirstOrDefault(i => i.SensorId.Contains("data_comparaisonvoisinssemaine"))?.Value;
@@ -1000,10 +1000,10 @@ namespace Telnorex.ViewModels
 						? 100
 						: differencePourcentageVoisin / consoVoisin * 100;
 					var pourcentageVoisinInt = pourcentageVoisin > 100 ? 100 : Convert.ToInt32(Math.Round(pourcentageVoisin, 0));
-					var pourcentageVoisinDouble = isConsoVoisinPlusGrande || consoVoisin == 0
+					var pourcentageVoisinSigne = isConsoVoisinPlusGrande || consoVoisin == 0
 						? pourcentageVoisinInt
 						: -pourcentageVoisinInt;
-					PerformancePourcentageVoisins = pourcentageVoisinDouble.ToString();
+					PerformancePourcentageVoisins = pourcentageVoisinSigne.ToString();
 
 					PerformanceLastPeriode = $"{GetLiteralSignFromNumber()} performant que l'année dernière.";
 					PerformancePourcentagePeriodePasseeText = QueLanneeDerniere;
@@ -1046,10 +1046,10 @@ namespace Telnorex.ViewModels
 						? 100
 						: differencePourcentageVoisin2 / consoVoisin2 * 100;
 					var pourcentageVoisinInt2 = pourcentageVoisin2 > 100 ? 100 : Convert.ToInt32(Math.Round(pourcentageVoisin2, 0));
-					var pourcentageVoisinDouble2 = isConsoVoisinPlusGrande2 || consoVoisin2 == 0
+					var pourcentageVoisinSigne2 = isConsoVoisinPlusGrande2 || consoVoisin2 == 0
 						? pourcentageVoisinInt2
 						: -pourcentageVoisinInt2;
-					PerformancePourcentageVoisins = pourcentageVoisinDouble2.ToString();
+					PerformancePourcentageVoisins = pourcentageVoisinSigne2.ToString();
 
 					PerformanceLastPeriode = $"{GetLiteralSignFromNumber()} performant que le mois dernier.";
 					PerformancePourcentagePeriodePasseeText = QueLeMoisDernier;
@@ -1093,10 +1093,10 @@ namespace Telnorex.ViewModels
 						? 100
 						: differencePourcentageVoisin3 / consoVoisin3 * 100;
 					var pourcentageVoisinInt3 = pourcentageVoisin3 > 100 ? 100 : Convert.ToInt32(Math.Round(pourcentageVoisin3, 0));
-					var pourcentageVoisinDouble3 = isConsoVoisinPlusGrande3 || consoVoisin3 == 0
+					var pourcentageVoisinSigne3 = isConsoVoisinPlusGrande3 || consoVoisin3 == 0
 						? pourcentageVoisinInt3
 						: -pourcentageVoisinInt3;
-					PerformancePourcentageVoisins = pourcentageVoisinDouble3.ToString();
+					PerformancePourcentageVoisins = pourcentageVoisinSigne3.ToString();
 
 					PerformancePourcentagePeriodePasseeText = QueLaSemaineDerniere;
 					PerformanceLastPeriode = $"{GetLiteralSignFromNumber()} performant que la semaine dernière.";
