@@ -676,7 +676,7 @@ namespace Telnorex.ViewModels
 							.FirstOrDefault(i => i.SensorId.Contains("data_consommation_plusforteconsommation_annee"))
 							?.Value.FirstCharToUpper();
 
-						PosteProgession = instantaneous
+						PosteProgression = instantaneous
 							.FirstOrDefault(i => i.SensorId.Contains("data_consommation_progressionfacile_annee"))
 							?.Value.FirstCharToUpper();
 
@@ -719,7 +719,7 @@ namespace Telnorex.ViewModels
 							.FirstOrDefault(i => i.SensorId.Contains("data_consommation_plusforteconsommation_mois"))
 							?.Value.FirstCharToUpper();
 
-						PosteProgession = instantaneous
+						PosteProgression = instantaneous
 							.FirstOrDefault(i => i.SensorId.Contains("data_consommation_progressionfacile_mois"))
 							?.Value.FirstCharToUpper();
 
@@ -761,7 +761,7 @@ namespace Telnorex.ViewModels
 							.FirstOrDefault(i => i.SensorId.Contains("data_consommation_plusforteconsommation_sem"))
 							?.Value.FirstCharToUpper();
 
-						PosteProgession = instantaneous
+						PosteProgression = instantaneous
 							.FirstOrDefault(i => i.SensorId.Contains("data_consommation_progressionfacile_sem"))
 							?.Value.FirstCharToUpper();
 
@@ -877,17 +877,17 @@ namespace Telnorex.ViewModels
 
 		private string _posteConsommateur;
 
-		public string PosteProgession
+		public string PosteProgression
 		{
-			get => _posteProgession;
+			get => _posteProgression;
 			set
 			{
-				_posteProgession = value;
-				RaisePropertyChanged("PosteProgession");
+				_posteProgression = value;
+				RaisePropertyChanged("PosteProgression");
 			}
 		}
 
-		private string _posteProgession;
+		private string _posteProgression;
 
 		public string PerformanceLastPeriode
 		{
