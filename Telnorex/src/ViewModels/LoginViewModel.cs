@@ -28,7 +28,7 @@ namespace Telnorex.ViewModels
         /// launch a parallel login. The button is re-enabled only on failure; on success the user
         /// leaves the page.
         /// </summary>
-        private async void LoginPasswordChanged()
+        private async void Login()
         {
             IsLoginButtonEnabled = false;
             // Clearing the token first means a failed attempt never leaves the previous account's
@@ -100,7 +100,7 @@ namespace Telnorex.ViewModels
                 // read them from settings rather than from this view model.
                 Settings.AccountEmailSettings = Email;
                 Settings.AccountPasswordSettings = Password;
-                LoginPasswordChanged();
+                Login();
             }
         }
     }
