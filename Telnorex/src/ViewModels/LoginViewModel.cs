@@ -92,7 +92,7 @@ namespace Telnorex.ViewModels
             // e-mail is present.
             if (string.IsNullOrEmpty(Email))
                 await _warningPopup.Open("L'e-mail est requis.", true);
-            else if (string.IsNullOrEmpty((Password)))
+            else if (string.IsNullOrEmpty(Password))
                 await _warningPopup.Open("Le mot de passe est requis.", true);
             else
             {
