@@ -78,7 +78,7 @@ namespace Telnorex.Views
             }
             else
             {
-                _consumptionDetailsPageShared = new ConsumtpionDetailsPageTablet();
+                _consumptionDetailsPageShared = new ConsumptionDetailsPageTablet();
             }
 
             // The web view is taken from whichever layout was chosen, so the view model and the

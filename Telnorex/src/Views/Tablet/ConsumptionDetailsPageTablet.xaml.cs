@@ -7,9 +7,9 @@ using Xamarin.Forms.Xaml;
 namespace Telnorex.Views.Tablet
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ConsumtpionDetailsPageTablet : Shared.ConsumptionDetailsPageShared
+    public partial class ConsumptionDetailsPageTablet : Shared.ConsumptionDetailsPageShared
     {
-        public ConsumtpionDetailsPageTablet()
+        public ConsumptionDetailsPageTablet()
         {
             InitializeComponent();
         }
