@@ -35,7 +35,7 @@ namespace Telnorex.Views.Caldabex
             }
             else
             {
-                PaintKHWClicked();
+                PaintKWHClicked();
             }
         }
 
@@ -45,14 +45,14 @@ namespace Telnorex.Views.Caldabex
         /// </summary>
         private void ButtonKWHClicked(object sender, EventArgs e)
         {
-            PaintKHWClicked();
+            PaintKWHClicked();
         }
 
         /// <summary>
         /// Selected button gets BlueColor fill and white text, the other the reverse. A missing
         /// "BlueColor" application resource throws here.
         /// </summary>
-        private void PaintKHWClicked()
+        private void PaintKWHClicked()
         {
             BtnKWH.BackgroundColor = (Color)Application.Current.Resources["BlueColor"];
             BtnKWH.BorderWidth = 1;

@@ -21,7 +21,7 @@ namespace Telnorex.Views.Caldabex
             if (BaseTabViewModel.IsGraphEuro)
                 PaintEurosClicked();
             else
-                PaintKHWClicked();
+                PaintKWHClicked();
         }
         /// <summary>
         /// Hands the XAML-named web view to the shared base page.
@@ -37,12 +37,12 @@ namespace Telnorex.Views.Caldabex
         /// </summary>
         void ButtonKWHClicked(object sender, EventArgs e)
         {
-            PaintKHWClicked();
+            PaintKWHClicked();
         }
         /// <summary>
         /// The selected button is filled blue with white text; the other is white with blue text.
         /// </summary>
-        void PaintKHWClicked()
+        void PaintKWHClicked()
         {
             BtnKWH.BackgroundColor = (Color)Application.Current.Resources["BlueColor"];
             BtnKWH.BorderWidth = 1;

@@ -32,7 +32,7 @@ namespace Telnorex.Views.Tablet
             }
             else
             {
-                PaintKHWClicked();
+                PaintKWHClicked();
             }
         }
 
@@ -42,14 +42,14 @@ namespace Telnorex.Views.Tablet
         /// </summary>
         void ButtonKWHClicked(object sender, EventArgs e)
         {
-            PaintKHWClicked();
+            PaintKWHClicked();
         }
 
         /// <summary>
         /// This mirrors PaintEurosClicked with the two buttons swapped, so style changes must be
         /// made in both.
         /// </summary>
-        private void PaintKHWClicked()
+        private void PaintKWHClicked()
         {
             BtnKWH.BackgroundColor = (Color)Application.Current.Resources["BlueColor"];
             BtnKWH.BorderWidth = 1;

@@ -23,7 +23,7 @@ namespace Telnorex.Views.Tablet
                 PaintEurosClicked();
 
             else
-                PaintKHWClicked();
+                PaintKWHClicked();
         }
 
         /// <summary>
@@ -40,13 +40,13 @@ namespace Telnorex.Views.Tablet
         /// </summary>
         private void ButtonKWHClicked(object sender, EventArgs e)
         {
-            PaintKHWClicked();
+            PaintKWHClicked();
         }
 
         /// <summary>
         /// Repaints both buttons so exactly one looks selected.
         /// </summary>
-        private void PaintKHWClicked()
+        private void PaintKWHClicked()
         {
             BtnKWH.BackgroundColor = (Color)Application.Current.Resources["BlueColor"];
             BtnKWH.BorderWidth = 1;
