@@ -11,13 +11,13 @@ namespace Telnorex.Views.Tablet
             InitializeComponent();
             // Replaces the XAML's fixed 250x445 size; e.g. a 768-high page gives 256 high by about
             // 455 wide.
-            var videoHieght = Application.Current.MainPage.Height/3;
+            var videoHeight = Application.Current.MainPage.Height/3;
             var ratio = 16.0 / 9.0;
-            var videoWidth = videoHieght * ratio;
-            VideoPlayer.HeightRequest = videoHieght;
+            var videoWidth = videoHeight * ratio;
+            VideoPlayer.HeightRequest = videoHeight;
             VideoPlayer.WidthRequest = videoWidth;
 
-            Thumbnail.HeightRequest = videoHieght;
+            Thumbnail.HeightRequest = videoHeight;
             Thumbnail.WidthRequest = videoWidth;
 
             // Handler is attached to the shared media manager, so any player reaching Playing
