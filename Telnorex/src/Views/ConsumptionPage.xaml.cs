@@ -13,7 +13,7 @@ namespace Telnorex.Views
     public partial class ConsumptionPage : MenuContainerPage
     {
         private readonly ConsumptionViewModel _consumptionViewModel;
-        private ConsumptionPageShared _comConsumptionPageShared;
+        private ConsumptionPageShared _consumptionPageShared;
         private MyHybridWebView _customWebView;
         
         public ConsumptionPage()
@@ -51,21 +51,21 @@ namespace Telnorex.Views
         {
             if (App.IsCaldabex)
             {
-                _comConsumptionPageShared = new ConsumptionPageCaldabex();
-                _customWebView = _comConsumptionPageShared.GetCustomWebView();
+                _consumptionPageShared = new ConsumptionPageCaldabex();
+                _customWebView = _consumptionPageShared.GetCustomWebView();
             }
             else
             {
-                _comConsumptionPageShared = new ConsumptionPageTablet();
-                _customWebView = _comConsumptionPageShared.GetCustomWebView();
+                _consumptionPageShared = new ConsumptionPageTablet();
+                _customWebView = _consumptionPageShared.GetCustomWebView();
             }
-            ContentView.Content = _comConsumptionPageShared;
+            ContentView.Content = _consumptionPageShared;
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            _comConsumptionPageShared.OnAppearing();
+            _consumptionPageShared.OnAppearing();
             _consumptionViewModel.OnAppearing();
         }
     }
