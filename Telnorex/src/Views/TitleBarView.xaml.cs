@@ -114,8 +114,8 @@ namespace Telnorex.Views
         {
             // The current icon decides the action: the back icon pops the page, any other icon
             // opens the side menu. MainPage must be set for the menu case.
-            var currentPage = ButtonMenu.Source as FileImageSource;
-            if (currentPage != null && currentPage.File == Constants.ImageBackPath)
+            var currentIcon = ButtonMenu.Source as FileImageSource;
+            if (currentIcon != null && currentIcon.File == Constants.ImageBackPath)
                 await Navigation.PopAsync();
             else
                 MainPage.ShowMenu();
