@@ -40,20 +40,20 @@ namespace Telnorex.Views
 
         private void OnPageSizeChanged(object sender, EventArgs e)
         {
-            double portraitFactorWidth;
-            double portraitSize;
+            double factorWidth;
+            double titleSize;
             if (IsPortrait())
             {
                 //Portrait
                 if (App.IsCaldabex)
                 {
-                    portraitFactorWidth = 1000.0 / this.Width;
-                    portraitSize = 20;
+                    factorWidth = 1000.0 / this.Width;
+                    titleSize = 20;
                 }
                 else
                 {
-                    portraitFactorWidth = 800.0 / this.Width;
-                    portraitSize = 25;
+                    factorWidth = 800.0 / this.Width;
+                    titleSize = 25;
                 }
             }
             else
@@ -61,21 +61,21 @@ namespace Telnorex.Views
                 //Landscape
                 if (App.IsCaldabex)
                 {
-                    portraitFactorWidth = 1500.0 / this.Width;
-                    portraitSize = 25;
+                    factorWidth = 1500.0 / this.Width;
+                    titleSize = 25;
                 }
                 else
                 {
-                    portraitFactorWidth = 1280.0 / this.Width;
-                    portraitSize = 20;
+                    factorWidth = 1280.0 / this.Width;
+                    titleSize = 20;
                 }
 
             }
 
-            // The font size works out to portraitSize * Width / reference width, so it grows with
+            // The font size works out to titleSize * Width / reference width, so it grows with
             // the page. For example, non-Caldabex portrait at width 400 gives 25 * 400 / 800 = 12.5.
             // This replaces an application-wide resource.
-            App.Current.Resources["SettingsTabTitle"] = (portraitSize) / portraitFactorWidth;
+            App.Current.Resources["SettingsTabTitle"] = (titleSize) / factorWidth;
         }
 
         bool IsPortrait()
