@@ -150,13 +150,12 @@ namespace Telnorex.Views
 
         private Image BuildThumbnail(string imageUrl)
         {
-            var thumb = new Image { Source = imageUrl, Aspect = Aspect.Fill };
-            return thumb;
+            return new Image { Source = imageUrl, Aspect = Aspect.Fill };
         }
 
         private Label BuildAdviceTitle(string adviceTitle)
         {
-            var tile = new Label
+            return new Label
             {
                 FontSize = App.IsCaldabex ? Device.GetNamedSize(NamedSize.Small, typeof(Label)) : Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 TextColor = Color.White,
@@ -166,17 +165,15 @@ namespace Telnorex.Views
                 VerticalTextAlignment = TextAlignment.Center,
                 Text = adviceTitle
             };
-            return tile;
         }
 
         private BoxView BuildFilter(Advice advice)
         {
-            var filter = new BoxView
+            return new BoxView
             {
                 BackgroundColor = Color.Black,
                 Opacity = 0.5
             };
-            return filter;
         }
     }
 }
