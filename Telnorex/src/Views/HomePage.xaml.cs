@@ -130,7 +130,7 @@ namespace Telnorex.Views
                 var sizeUnitText = 20.00;
                 var sizeNumberOfText = 32.00;
                 var sizeIconCell = 65.00;
-                var sizeTomorrownLittleText=46.00;
+                var sizeTomorrowLittleText=46.00;
                 var refreshSize=17.00;
                 
                 // A zero-width first column hides the left pane in portrait. The video sits there,
@@ -147,7 +147,7 @@ namespace Telnorex.Views
                 Application.Current.Resources["HomeInfoText"] = sizeInfoText / defaultWidth;
                 Application.Current.Resources["HomeUnitText"] = sizeUnitText / defaultWidth;
                 Application.Current.Resources["HomeNumberOfText"] = sizeNumberOfText / defaultWidth;
-                Application.Current.Resources["HomeTomorrowLittleText"] = sizeTomorrownLittleText / defaultWidth;
+                Application.Current.Resources["HomeTomorrowLittleText"] = sizeTomorrowLittleText / defaultWidth;
                 Application.Current.Resources["RefreshDateText"] = refreshSize / defaultWidth;
                 Application.Current.Resources["IconSizeCell"] = sizeIconCell / defaultWidth;
                 
@@ -178,7 +178,7 @@ namespace Telnorex.Views
                 var sizeUnitText = 20.00;
                 var sizeNumberOfText = 29.00;
                 var sizeIconCell = 50.00;
-                var sizeTomorrownLittleText=36.00;
+                var sizeTomorrowLittleText=36.00;
                 var refreshSize=17.00;
                 
                 // In landscape the screen splits 40/60 and the video pane is shown.
@@ -192,7 +192,7 @@ namespace Telnorex.Views
                 Application.Current.Resources["HomeInfoText"] = sizeInfoText / defaultWidth;
                 Application.Current.Resources["HomeUnitText"] = sizeUnitText / defaultWidth;
                 Application.Current.Resources["HomeNumberOfText"] = sizeNumberOfText / defaultWidth;
-                Application.Current.Resources["HomeTomorrowLittleText"] = sizeTomorrownLittleText / defaultWidth;
+                Application.Current.Resources["HomeTomorrowLittleText"] = sizeTomorrowLittleText / defaultWidth;
                 Application.Current.Resources["RefreshDateText"] = refreshSize / defaultWidth;
                 Application.Current.Resources["IconSizeCell"] = sizeIconCell / defaultWidth;
                 
