@@ -114,7 +114,7 @@ namespace Telnorex.Views
                 var sizeTitleWeather = 16.00;
                 // This is an int while the other sizes are doubles. Dividing it by the double
                 // defaultWidth still gives a fractional size.
-                var sizeBigText = App.IsCaldabex ? (int)30 : 34;
+                var sizeBigText = App.IsCaldabex ? 30 : 34;
                 var sizeExtraBigText = 42.00;
                 // The Android-Caldabex and iOS checks can never both be true, so their order has no
                 // effect.
@@ -164,7 +164,7 @@ namespace Telnorex.Views
                 var heightGrid = 180.00;
 
                 var sizeTitleWeather = 16.00;
-                var sizeBigText = App.IsCaldabex ? (int)30 : 34;
+                var sizeBigText = App.IsCaldabex ? 30 : 34;
                 var sizeExtraBigText = 50.00;
                 if (Device.OS == TargetPlatform.Android && App.IsCaldabex)
                 {
