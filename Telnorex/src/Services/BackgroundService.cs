@@ -6,7 +6,7 @@ namespace Telnorex.Services
 {
     public static class BackgroundService
     {
-        public static void StopPooling()
+        public static void StopPolling()
         {
             if (!Constants.IsServiceRunning) return;
 
@@ -14,13 +14,13 @@ namespace Telnorex.Services
             Constants.IsServiceRunning = false;
         }
 
-        public static void StartPooling()
+        public static void StartPolling()
         {
-            // StopPooling runs first so a restart never leaves a second background worker beside
+            // StopPolling runs first so a restart never leaves a second background worker beside
             // the old one.
-            StopPooling();
+            StopPolling();
 
-            // After StopPooling this flag is always false, so this return never fires.
+            // After StopPolling this flag is always false, so this return never fires.
             if (Constants.IsServiceRunning) return;
 
             switch (Device.RuntimePlatform)

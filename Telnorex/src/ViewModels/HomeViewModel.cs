@@ -178,7 +178,7 @@ namespace Telnorex.ViewModels
                 if (firebaseService != null && firebaseService.CheckGoogleServices())
                     DependencyService.Get<INotificationService>().SendRegistrationToServer(firebaseService.GetFirebaseToken());
 
-                BackgroundService.StartPooling();
+                BackgroundService.StartPolling();
 
                 // A playlist started while the clips were coming in may lack some of them: it is
                 // started again once they are all there.

@@ -67,7 +67,7 @@ namespace Telnorex.ViewModels
 
         private void DoDeconnexionCommand(object param)
         {
-            BackgroundService.StopPooling();
+            BackgroundService.StopPolling();
             Settings.AccountEmailSettings = string.Empty;
             Settings.AccountPasswordSettings = string.Empty;
             Settings.IsFirstDownloadAfterConnection = true;
