@@ -31,7 +31,7 @@ namespace Telnorex.Droid
             App.DisplayScaleFactor = metrics.Density;
             // The in-home Caldabex panel reports a model name containing "Caldabex".
             App.IsCaldabex = Build.Model.Contains("Caldabex");
-            App.DeviceAsNotch = Window.DecorView.RootWindowInsets?.DisplayCutout != null;
+            App.DeviceHasNotch = Window.DecorView.RootWindowInsets?.DisplayCutout != null;
 
             DependencyService.Register<ISqLite, SqLiteConn>();
             DependencyService.Register<ILogService, LogService>();

@@ -16,7 +16,7 @@ namespace Telnorex
         /// Read only once, by SetFontSizes during construction, so changes made after App is
         /// created leave the resources as they were.
         /// </summary>
-        public static bool DeviceAsNotch = false,
+        public static bool DeviceHasNotch = false,
                            IsCaldabex = false;
 
         public App()
@@ -73,7 +73,7 @@ namespace Telnorex
 
             // Hack margin on NavigationPage Title
             // Only on devices with a notch
-            if (DeviceAsNotch)
+            if (DeviceHasNotch)
             {
                 // Without a notch, NotchMargin keeps its XAML value of 0,0,0,0.
                 Application.Current.Resources["NotchMargin"] = new Thickness(-70, 0, 0, 0);
