@@ -105,7 +105,7 @@ namespace Telnorex.Tests
 
         /// <summary>
         /// Ends the app as the end of its process would: its services stop, a sync under way ends,
-        /// its popups close (its timers stop at the next launch's Forms.Init).
+        /// its tokens are forgotten, its popups close (its timers stop at the next launch's Forms.Init).
         /// </summary>
         public void Dispose()
         {
@@ -122,6 +122,9 @@ namespace Telnorex.Tests
                 Thread.Sleep(50);
             }
             Constants.IsServiceInstantaneousRunning = Constants.IsServiceAggregatedRunning = Constants.IsServiceAdvicesRunning = false;
+            // The tokens go with the process too: a later test's start without a server must not
+            // skip its login and sync with a token an earlier test's server gave.
+            Constants.AuthenticationToken = Constants.LoginToken = null;
             Looper.MainLooper.Send(() =>
             {
                 while (PopupNavigation.Instance.PopupStack.Count > 0)
