@@ -56,7 +56,7 @@ namespace Telnorex.Tests
         {
             Assert.True(await new SolsatraService().Login());
             var stored = await new HomeDataService().GetHomeDataAsync();
-            Environment.SetEnvironmentVariable("TELNOREX_SERVER", $"http://127.0.0.1:{LocalBuilding.FreePort()}/");
+            Environment.SetEnvironmentVariable("TELNOREX_SERVER", $"http://127.0.0.1:{TestHost.FreePort()}/");
             Settings.DateTimeDownloadWeather = DateTime.MinValue;
 
             var fromStored = await new HomeDataService().GetHomeDataAsync();

@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Rg.Plugins.Popup.Services;
 using Telnorex.Commons;
 using Telnorex.CustomControls;
@@ -29,15 +27,6 @@ namespace Telnorex.Tests
             while (PopupNavigation.Instance.PopupStack.Any())
                 PopupNavigation.Instance.PopAsync();
             App.IsCaldabex = false;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private static TestHost LaunchLoggedIn(string server = null)
@@ -71,7 +60,7 @@ namespace Telnorex.Tests
         [Fact]
         public void LoginShowsTheWaitingPopupThenHomeAndLogoutReturnsToLogin()
         {
-            using (var server = LocalServer.Start(FreePort()))
+            using (var server = LocalServer.Start(TestHost.FreePort()))
             using (var host = new TestHost(server.BaseAddress).Launch())
             {
                 host.Execute("type E-mail resident@telnorex.local");
@@ -102,7 +91,7 @@ namespace Telnorex.Tests
             // The server knows another client secret: it refuses the login.
             var data = Path.Combine(Path.GetTempPath(), "telnorex-g1-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(data, File.ReadAllText(LocalServer.DefaultDataPath).Replace("local-secret", "other-secret"));
-            using (var server = LocalServer.Start(FreePort(), data))
+            using (var server = LocalServer.Start(TestHost.FreePort(), data))
             using (var host = new TestHost(server.BaseAddress).Launch())
             {
                 host.Execute("type E-mail resident@telnorex.local");
@@ -229,7 +218,7 @@ namespace Telnorex.Tests
         [Fact]
         public void MascotPlaysTheDownloadedClipsFromTheIntroThenThePlaylistOfTheOtherPose()
         {
-            using (var server = LocalServer.Start(FreePort()))
+            using (var server = LocalServer.Start(TestHost.FreePort()))
             using (var host = LaunchLoggedIn(server.BaseAddress))
             {
                 for (var i = 0; i < 30 && Video(host).VideoSource.Count == 0; i++)

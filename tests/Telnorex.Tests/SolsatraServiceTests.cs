@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -176,7 +175,7 @@ namespace Telnorex.Tests
             db.DeleteBonusInstants();
             using (var listener = new HttpListener())
             {
-                listener.Prefixes.Add($"http://127.0.0.1:{LocalBuilding.FreePort()}/");
+                listener.Prefixes.Add($"http://127.0.0.1:{TestHost.FreePort()}/");
                 listener.Start();
                 _ = Task.Run(async () =>
                 {
@@ -206,7 +205,7 @@ namespace Telnorex.Tests
         [Fact]
         public async Task RequestsGoOnAfterASecondLoginAndAfterTheServerForgetsTheTokens()
         {
-            var port = LocalBuilding.FreePort();
+            var port = TestHost.FreePort();
             var solsatra = new SolsatraService();
             using (var server = LocalServer.Start(port, null))
             {
@@ -289,7 +288,7 @@ namespace Telnorex.Tests
             {
                 lock (Gate)
                 {
-                    return _server ?? (_server = LocalServer.Start(FreePort(), null));
+                    return _server ?? (_server = LocalServer.Start(TestHost.FreePort(), null));
                 }
             }
         }
@@ -306,16 +305,7 @@ namespace Telnorex.Tests
             edit(data);
             var path = Path.Combine(Path.GetTempPath(), "telnorex-f-data-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(path, data.ToJsonString());
-            return LocalServer.Start(FreePort(), path);
-        }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            return LocalServer.Start(TestHost.FreePort(), path);
         }
 
         /// <summary>

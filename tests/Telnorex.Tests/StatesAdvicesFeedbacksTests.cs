@@ -130,7 +130,7 @@ namespace Telnorex.Tests
                 Assert.DoesNotContain("(actualisation…)", host.ScreenText);
 
                 // With the server out of reach, a pull ends its spinner and keeps the tiles.
-                Environment.SetEnvironmentVariable("TELNOREX_SERVER", $"http://127.0.0.1:{LocalBuilding.FreePort()}/");
+                Environment.SetEnvironmentVariable("TELNOREX_SERVER", $"http://127.0.0.1:{TestHost.FreePort()}/");
                 Assert.Equal("", host.Execute("pull Baissez d'un degré"));
                 Assert.DoesNotContain("(actualisation…)", host.ScreenText);
                 Assert.Contains("Couvrez vos casseroles", host.ScreenText);

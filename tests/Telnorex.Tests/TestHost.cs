@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Android.Content;
@@ -48,6 +50,18 @@ namespace Telnorex.Tests
         }
 
         public string Home { get; }
+
+        /// <summary>
+        /// A port on this machine that nothing listens on now.
+        /// </summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         /// <summary>
         /// The tests run in the device's locale (fr-FR), as ActivityThread.Launch sets it.
